@@ -93,6 +93,9 @@ namespace Fenrinix
         /// <summary>
         /// The short form uses the default grid colour and the 32-unit GridSize.
         /// </summary>
+        public BitmapDevice(Graphics graphics, DeviceFlags options, RectangleF dirtyRect)
+            : this(graphics, options, dirtyRect, null, null)
+        { }
         public BitmapDevice(Graphics graphics, DeviceFlags options, RectangleF dirtyRect, object focus, object selection)
             : this(graphics, options, dirtyRect, focus, selection, DeviceColors.Grid, GridSize)
         { }

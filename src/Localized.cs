@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 using Fenrinix.Core;
 using Fenrinix.Core.Utils;
-using Fenrinix.Core.Utils.Calendar;
+using static Fenrinix.Core.Utils.Calendar;
 
 namespace Fenrinix
 {

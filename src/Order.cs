@@ -56,6 +56,12 @@ namespace Fenrinix
                 }
                 catch (Exception) { }
 
+                try
+                {
+                    item.TransferType = (OrderTransferType) Enum.Parse(typeof(OrderTransferType), reader.GetAttribute("transferType"));
+                }
+                catch (Exception) { }
+
                 item.DeliveryFirstName = reader.GetAttribute("delivery_firstname");
                 item.DeliveryLastName = reader.GetAttribute("delivery_lastname");
                 item.DeliveryCountry = reader.GetAttribute("delivery_country");

@@ -777,7 +777,7 @@ namespace Fenrinix.Core
                         if (st == null) st = e.Device.SaveGState();
                         e.Device.Concat(t);
                     }
-                    e.Command(e.Device);
+                    e.Command.Invoke(e.Device);
                 }
                 else
                 {

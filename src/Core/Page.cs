@@ -320,7 +320,7 @@ namespace Fenrinix.Core {
 					if(document.Pages.Contains(this))
 						return document.Pages;
 					if(document.SpecialPages.Contains(this))
-						return document.Pages;
+						return document.SpecialPages;
 				}
 				return null;
 			}

@@ -11,6 +11,7 @@ namespace Fenrinix.Core {
 	public class PageNumberStyle : PageDecoration {
 		// Our canonical instances
 		public static readonly PageNumberStyle	Default;
+		public static readonly KnobStyle		AlignmentDefault = KnobStyle.MidXMinY;
 
 		public const string						IndexOnlyFormat
 												= "@index";

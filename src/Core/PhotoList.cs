@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Fenrinix.Core.Utils;
-using Fenrinix.Core.Utils.Resource;
+using static Fenrinix.Core.Utils.Resource;
 
 namespace Fenrinix.Core {
 

@@ -7,7 +7,7 @@ namespace Fenrinix.Core
 {
     public class VirtualPhotoList: PhotoList
     {
-        public VirtualPhotoList(): base(null, false, false)
+        public VirtualPhotoList(): base((string)null, false, false)
         {
         }
 

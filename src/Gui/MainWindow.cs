@@ -14,11 +14,9 @@ namespace Fenrinix.Gui
     using Microsoft.Win32;
     using ICSharpCode.SharpZipLib;
     using Fenrinix.Core;
-    using Fenrinix.Core.IO;
     using Fenrinix.Core.Net;
     using Fenrinix.Core.Utils;
     using Fenrinix.Gui.Controllers;
-    using Fenrinix.Gui.Controls;
     using Fenrinix.Win32;
 
     /// <summary>
@@ -521,13 +519,13 @@ namespace Fenrinix.Gui
 		{
 			// Reading Handle creates the window handle if it does not exist yet, which happens
 			// when this is reached from the constructor.
-			External.SendMessage (this.Handle, External.Messages.WM_SETREDRAW, 0, 0);
+			External.SendMessage (this.Handle, External.WM_SETREDRAW, 0, 0);
 		}
 
 		public void ResumeRedraw ()
 		{
 			// Turning redraw back on does not repaint by itself, hence the invalidate and refresh.
-			External.SendMessage (this.Handle, External.Messages.WM_SETREDRAW, 1, 0);
+			External.SendMessage (this.Handle, External.WM_SETREDRAW, 1, 0);
 			this.Invalidate ();
 			this.Refresh ();
 		}

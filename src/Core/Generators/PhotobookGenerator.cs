@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Fenrinix.Core.Collections;
 using Fenrinix.Core.Utils;
 
 namespace Fenrinix.Core.Generators

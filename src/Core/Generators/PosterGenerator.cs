@@ -1,4 +1,3 @@
-using Fenrinix.Core.Collections;
 
 namespace Fenrinix.Core.Generators
 {

@@ -1,5 +1,5 @@
 using System;
-using Fenrinix.Core.Utils.Checksum;
+using static Fenrinix.Core.Utils.Checksum;
 
 namespace Fenrinix.Core.Net
 {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using Fenrinix.Core.Utils;
 using Fenrinix.Core.Generators;
-using Fenrinix.Core.Properties;
 
 namespace Fenrinix.Core.Net
 {

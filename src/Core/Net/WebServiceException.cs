@@ -1,5 +1,4 @@
 using System;
-using Fenrinix.Core.Properties;
 
 namespace Fenrinix.Core.Net
 {

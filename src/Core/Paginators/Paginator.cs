@@ -314,9 +314,9 @@ namespace Fenrinix.Core.Paginators
             {
                 foreach (Page page in group)
                 {
-                    // Only pages whose style is Arabic take the new numbering; all other pages
+                    // Only regular pages take the new numbering; all other pages
                     // keep theirs.
-                    if (page != null && page.Style == PageNumberStyle.Arabic)
+                    if (page != null && page.Style == PageStyle.Regular)
                     {
                         page.Number = numberStyle;
                     }

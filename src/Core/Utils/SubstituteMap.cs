@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Collections.Generic;
-using Fenrinix.Core.Documents;
 
 namespace Fenrinix.Core.Utils
 {

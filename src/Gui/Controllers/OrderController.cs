@@ -24,15 +24,15 @@ namespace Fenrinix.Gui.Controllers {
         }
 
         public override System.Drawing.Image Image {
-            get { return Fenrinix.Gui.Localized.Image["Basket.Medium"]; }
+            get { return Fenrinix.Localized.Image["Basket.Medium"]; }
         }
 
         public override string ToolTipText {
-            get { return Fenrinix.Gui.Localized.String["Basket.Hint"]; }
+            get { return Fenrinix.Localized.String["Basket.Hint"]; }
         }
 
         public override string Text {
-            get { return Fenrinix.Gui.Localized.String["Basket.Action"]; }
+            get { return Fenrinix.Localized.String["Basket.Action"]; }
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Fenrinix.Gui.Controllers {
                 for (int a = 0; a < order.Errors.Count; a++) {
                     if (a > 0) {
                         if (a + 1 == order.Errors.Count) {
-                            errorDataLabels += " " + Fenrinix.Gui.Localized.String["and.Info"] + " ";
+                            errorDataLabels += " " + Fenrinix.Localized.String["and.Info"] + " ";
                         } else {
                             errorDataLabels += ", ";
                         }
@@ -373,7 +373,8 @@ namespace Fenrinix.Gui.Controllers {
 
         /// <summary>
         /// With a document: photos on the left, editor in the centre, actions on the right. Without
-        /// one: only the start page in the centre.
+        /// one: the create and open actions on the left, the start page in the centre and the
+        /// library's photos on the right.
         /// </summary>
         public override MainWindow.Controller.Widget GetWidget(System.Windows.Forms.DockStyle style) {
             Fenrinix.Core.Document document = this.paginator.Document;
@@ -394,13 +395,13 @@ namespace Fenrinix.Gui.Controllers {
             if (document == null) {
                 switch (style) {
                     case System.Windows.Forms.DockStyle.Left:
-                        return null;
+                        return this.ActionsWidget;
 
                     case System.Windows.Forms.DockStyle.Fill:
                         return this.WebBrowserWidget;
 
                     case System.Windows.Forms.DockStyle.Right:
-                        return null;
+                        return this.PhotoListWidget;
                 }
             }
 
@@ -488,7 +489,7 @@ namespace Fenrinix.Gui.Controllers {
             State state = new State();
 
             using (Dialogs.ProgressDialog dialog = Dialogs.ProgressDialog.CreateIndefiniteCancelable(new Dialogs.ProgressHandler(this.OnProgress))) {
-                dialog.InfoText = Fenrinix.Gui.Localized.String["UpdateProductsInProgress.Info"];
+                dialog.InfoText = Fenrinix.Localized.String["UpdateProductsInProgress.Info"];
                 dialog.InfoImage = Dialogs.ProgressDialog.GenericImage;
 
                 // Results come back through State because OnProgress receives only the context
@@ -547,7 +548,7 @@ namespace Fenrinix.Gui.Controllers {
                 try {
                     state.Manifest = service.GetManifest();
                 } catch (Core.Net.WebServiceException) {
-                    dialog.InfoText = Fenrinix.Gui.Localized.String["CheckForUpdatesFailed.Info"];
+                    dialog.InfoText = Fenrinix.Localized.String["CheckForUpdatesFailed.Info"];
                     failed = true;
                 }
             }

@@ -6,10 +6,7 @@ using System.Xml.Serialization;
 
 using Fenrinix.Core;
 using Fenrinix.Core.Generators;
-using Fenrinix.Core.Multiplatform;
 using Fenrinix.Core.Utils;
-using Fenrinix.Core.Utils.Serializer;
-using Fenrinix.Gui.Utils;
 using Fenrinix.Gui.Views.Specialized;
 
 namespace Fenrinix.Gui.Dialogs

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Fenrinix;
 using Fenrinix.Core;
 using Fenrinix.Core.Generators;
-using Fenrinix.Core.Layouts;
 using Fenrinix.Core.Utils;
 using Fenrinix.Gui.Views;
 

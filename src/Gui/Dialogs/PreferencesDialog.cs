@@ -1,4 +1,3 @@
-using Fenrinix.Core.Config;
 using Fenrinix.Core.Net;
 using Fenrinix.Core.Utils;
 using ICSharpCode.SharpZipLib.Zip;

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using Fenrinix.Core.Net;
-using Fenrinix.Core.Properties;
 
 using Fenrinix.Core.Utils;
 using Fenrinix.Gui.Views;

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Fenrinix.Core;
-using Fenrinix.Gui.Controls;
-using Fenrinix.Core.Elements;
 using Fenrinix.Gui.Views;
 using Fenrinix.Core.Utils;
 

@@ -10,7 +10,7 @@ using Fenrinix.Win32;
 namespace Fenrinix.Gui.Views {
 
 	using Core.Utils;
-	using Core.Utils.Resource;
+	using static Core.Utils.Resource;
 
 	/// <summary>
 	/// A tree view for showing folders.

@@ -78,6 +78,20 @@ namespace Fenrinix.Gui.Controllers.Widgets {
             toolstrip.Items.Add(new ToolStripSeparator());
             
             #endregion
+            #region 'newPhotobookWithWizard'
+
+            button = new ToolStripButton();
+            button.Image = Localized.Image["Photobook.Large"];
+            button.Size = new System.Drawing.Size(118, 97);
+            button.Text = Localized.String["CreatePhotobookWithWizard.Action"];
+            button.TextImageRelation = TextImageRelation.ImageAboveText;
+            button.ToolTipText = Localized.String["CreatePhotobookWithWizard.Hint"];
+            button.Tag = Operations.NewPhotobookWithWizard;
+            toolstrip.Items.Add(button);
+
+            toolstrip.Items.Add(new ToolStripSeparator());
+
+            #endregion
             #region 'newPhotobookFromFolder'
             
             button = new ToolStripButton();
@@ -179,8 +193,7 @@ namespace Fenrinix.Gui.Controllers.Widgets {
 
         protected void OnToolStripItemClicked(object sender, ToolStripItemClickedEventArgs e) {
             try {
-                // Exact match on the Tag value. NewPhotobookWithWizard has no button in this
-                // widget, so its case runs only for an item tagged with it.
+                // Exact match on the Tag value.
                 switch((Operations)e.ClickedItem.Tag) {
                     case Operations.NewPhotobook:
                         // Each create case calls PreloadDialog.Show before reading backgrounds or

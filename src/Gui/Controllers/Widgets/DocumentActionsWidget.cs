@@ -6,7 +6,7 @@ using Fenrinix.Core;
 using Fenrinix.Gui.Dialogs;
 using Fenrinix.Gui.Views;
 using Fenrinix.Gui.Views.Specialized;
-using Order = Fenrinix.Core.Net.Order;
+using Order = Fenrinix.Order;
 
 namespace Fenrinix.Gui.Controllers.Widgets
 {

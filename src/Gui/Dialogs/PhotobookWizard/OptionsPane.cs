@@ -118,7 +118,7 @@ namespace Fenrinix.Gui.Dialogs.PhotobookWizard
             // The paper handler was attached after DataSource, so the initial selection of the
             // first entry never reached the generator; this line sets it by hand. Papers must hold
             // at least one entry, or the index throws.
-            this.owner.Generator.Paper = Preferences.UI.Papers[0].Value;
+            this.owner.Generator.Paper = ((Core.Utils.Duple<string, Paper>)Preferences.UI.Papers[0]).Value;
 
             GroupBox documentGroupBox = new GroupBox();
             documentGroupBox.SuspendLayout();
@@ -254,16 +254,16 @@ namespace Fenrinix.Gui.Dialogs.PhotobookWizard
                     this.owner.Generator.PageNumber = null;
                     return;
                 case 1:
-                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Utils.KnobStyle.MinXMinY);
+                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Core.Utils.KnobStyle.MinXMinY);
                     return;
                 case 2:
-                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Utils.KnobStyle.MidXMinY);
+                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Core.Utils.KnobStyle.MidXMinY);
                     return;
                 case 3:
-                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Utils.KnobStyle.MinXMaxY);
+                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Core.Utils.KnobStyle.MinXMaxY);
                     return;
                 case 4:
-                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Utils.KnobStyle.MidXMaxY);
+                    this.owner.Generator.PageNumber = new PageNumberStyle(PageNumberStyle.Default, Core.Utils.KnobStyle.MidXMaxY);
                     return;
             }
         }
@@ -299,7 +299,7 @@ namespace Fenrinix.Gui.Dialogs.PhotobookWizard
             try {
                 this.owner.Generator.Cover = (DocumentCover)((ComboBox)sender).SelectedValue;
             } catch (Exception x) {
-                Utils.Log.Error(x);
+                Core.Utils.Log.Error(x);
             }
         }
 
@@ -310,7 +310,7 @@ namespace Fenrinix.Gui.Dialogs.PhotobookWizard
             try {
                 this.owner.Generator.Paper = (Paper)((ComboBox)sender).SelectedValue;
             } catch (Exception x) {
-                Utils.Log.Error(x);
+                Core.Utils.Log.Error(x);
             }
         }
     }

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using Fenrinix.Core;
 using Fenrinix.Core.Paginators;
 using Fenrinix.Core.Utils;
-using Fenrinix.Core.Utils.Holidays;
+using static Fenrinix.Core.Utils.Holidays;
 using Fenrinix.Gui.Dialogs;
 using Fenrinix.Gui.Views.Specialized.DocumentEditors;
 using Knob = Fenrinix.Core.Utils.Knob;
@@ -297,7 +297,8 @@ namespace Fenrinix.Gui.Views.Specialized
         {
             Normal,
             Optimized,
-            OptimizedTemporary
+            OptimizedTemporary,
+            Fast
         }
 
         [Flags]

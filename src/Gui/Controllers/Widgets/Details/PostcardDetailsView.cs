@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Fenrinix.Core;
-using Fenrinix.Core.Objects;
-using Fenrinix.Core.Objects.Duplex;
-using Fenrinix.Core.Undo;
 using Fenrinix.Core.Utils;
 using Fenrinix.Gui.Dialogs;
 using Fenrinix.Gui.Views;

@@ -1,0 +1,144 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Fenrinix.Core;
+using Fenrinix.Core.Generators;
+using Fenrinix.Gui;
+using Fenrinix.Gui.Controllers;
+using Fenrinix.Gui.Controllers.Widgets;
+using Fenrinix.Gui.Controllers.Widgets.Details;
+using Fenrinix.Gui.Controllers.Widgets.Tools;
+using Fenrinix.Gui.Views.Specialized;
+using Xunit;
+
+namespace Fenrinix.Tests
+{
+    /// <summary>
+    /// Needs a display: run under xvfb-run.
+    /// </summary>
+    public class MainWindowTests : IDisposable
+    {
+        // A main window makes itself the documents' synchronization context. Once disposed it
+        // would swallow the completions that later tests wait for, so the old one comes back.
+        readonly IDocumentSynchronizationContext context = Document.SynchronizationContext;
+
+        public void Dispose()
+        {
+            Document.SynchronizationContext = context;
+        }
+
+        // The controller list of MainWindow.Main, in its order, and shown as Application.Run
+        // shows it. No command line: null skips OnShown's start-up jobs (update check, first-launch
+        // help), which open windows of their own.
+        static MainWindow NewMainWindow()
+        {
+            MainWindow window = new MainWindow(null, new Type[] {
+                typeof(DocumentController), typeof(OrderController), typeof(PreferencesController),
+                typeof(UpdateController), typeof(HelpController) });
+            window.Show();
+            return window;
+        }
+
+        static ToolStripItem ActionButton(ActionsWidget widget, string operation)
+        {
+            return widget.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>()
+                .Single(item => item.Tag != null && item.Tag.ToString() == operation);
+        }
+
+        // Mono's PerformClick raises no ItemClicked, so the strip is told of the click as a mouse
+        // click would.
+        static void Click(ActionsWidget widget, string operation)
+        {
+            ToolStripItem button = ActionButton(widget, operation);
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(button.Owner, new object[] { new ToolStripItemClickedEventArgs(button) });
+        }
+
+        // A user's pick from the list, which commits the selection.
+        static void Choose(ComboBox box, object value)
+        {
+            box.SelectedValue = value;
+            typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(box, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void StartsOnTheDocumentControllerShowingActionsAndPhotosWithoutDocument()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                Assert.Equal(5, window.Controllers.Count);
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Assert.Null(controller.Document);
+
+                Assert.Same(controller.ActionsWidget, controller.GetWidget(DockStyle.Left));
+                Assert.Same(controller.PhotoListWidget, controller.GetWidget(DockStyle.Right));
+                Assert.NotNull(controller.ActionsWidget.Parent);
+                Assert.NotNull(controller.PhotoListWidget.Parent);
+                Assert.NotNull(ActionButton(controller.ActionsWidget, "NewPhotobookWithWizard"));
+            }
+        }
+
+        [Fact]
+        public void NewPhotobookFromActionsOpensInTheEditorWithItsToolsAndDetails()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Click(controller.ActionsWidget, "NewPhotobook");
+
+                Document document = controller.Document;
+                Assert.NotNull(document);
+                Assert.Equal(DocumentStyle.Photobook, document.Style);
+                Assert.NotNull(controller.DocumentEditorWidget.Parent);
+                Assert.Null(controller.ActionsWidget.Parent);
+
+                TabPage[] tools = controller.DocumentEditorWidget.Controls.OfType<TabControl>().Single().TabPages.Cast<TabPage>().ToArray();
+                Assert.Equal(new[] { typeof(LayoutTool), typeof(EffectTool), typeof(BackgroundTool), typeof(OrnamentTool), typeof(ObjectTool) },
+                    tools.Select(tool => tool.GetType()));
+                // The document reached the views: layouts and backgrounds follow its paper, and a
+                // photobook is offered no calendar field.
+                Assert.Equal(document.Paper, ((LayoutDataView)tools[0].Controls[0]).Filter);
+                Assert.Equal(document.Paper, ((BackgroundDataView)tools[2].Controls[0]).Filter);
+                Assert.Equal(2, ((ObjectDataView)tools[4].Controls[0]).Count);
+
+                PhotobookDetailsView details = Assert.IsType<PhotobookDetailsView>(controller.DocumentActionsWidget.Controls["Details"]);
+                // Opening the book neither reformats it nor changes its cover.
+                Assert.Equal(PhotobookGenerator.Blank.Paper, document.Paper);
+                Assert.Equal(PhotobookGenerator.Blank.Cover, document.Cover);
+                Assert.Equal(document.Paper, details.PaperFormatComboBox.SelectedValue);
+                Assert.Equal(document.Cover, details.CoverComboBox.SelectedValue);
+                Assert.Equal(document.Pages.Count, details.PageCountComboBox.SelectedItem);
+
+                controller.Document = null;
+                Assert.NotNull(controller.ActionsWidget.Parent);
+            }
+        }
+
+        [Fact]
+        public void PhotobookDetailsReformatAndResizeTheDocument()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Click(controller.ActionsWidget, "NewPhotobook");
+                Document document = controller.Document;
+                PhotobookDetailsView details = (PhotobookDetailsView)controller.DocumentActionsWidget.Controls["Details"];
+                // A blank book is reformatted without asking.
+                Assert.True(document.IsBlank);
+
+                Paper paper = document.Paper.Equals(Paper.LS3) ? Paper.PT3 : Paper.LS3;
+                Choose(details.PaperFormatComboBox, paper);
+                Assert.Equal(paper, document.Paper);
+                Choose(details.CoverComboBox, DocumentCover.Laminated);
+                Assert.Equal(DocumentCover.Laminated, document.Cover);
+
+                int count = document.Pages.Count + 4;
+                details.PageCountComboBox.SelectedItem = count;
+                Assert.Equal(count, document.Pages.Count);
+                controller.Document = null;
+            }
+        }
+    }
+}
