@@ -1,14 +1,14 @@
 using System.Drawing;
 using Fenrinix.Core;
-using Fenrinix.Core.Paginators;
 
 namespace Fenrinix
 {
     /// <summary>
     /// Screen paginator of the preview: a photo cover shown two to a view fills both halves, back
-    /// cover on the left and front cover on the right, as the book lies open.
+    /// cover on the left and front cover on the right, as the book lies open. Views are named as
+    /// in the editor, for the preview's navigator and page menu.
     /// </summary>
-    public class DocumentPreviewPaginator : ScreenPaginator
+    public class DocumentPreviewPaginator : DocumentViewPaginator
     {
         public override void Invalidate()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Fenrinix.Core;
 using Fenrinix.Core.Paginators;
 
@@ -46,7 +47,8 @@ namespace Fenrinix
         }
 
         /// <summary>
-        /// One entry per view, named by its pages joined with " - ".
+        /// One entry per view, named by its pages joined with " - "; a page shown twice (the
+        /// preview's photo cover) is named once.
         /// </summary>
         public override List<KeyValuePair<string, Page[]>> LocalizedData
         {
@@ -56,7 +58,7 @@ namespace Fenrinix
                 foreach (Page[] pages in data)
                 {
                     string text = null;
-                    foreach (Page page in pages)
+                    foreach (Page page in pages.Distinct())
                     {
                         string name = page != null ? GetLocalizedString(page, true) : null;
                         if (name != null)

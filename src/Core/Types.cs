@@ -47,8 +47,9 @@ namespace Fenrinix.Core
     PaintBorder = 1 << 3,
     PaintThumbnails = 1 << 4,
     PaintShadow = 1 << 5,
-    PaintPlaceholdersWithoutMask = 1 << 6,
-    PaintPlaceholdersWithoutImages = 1 << 7,
+    // Placeholders painted without the mask or without the sample image: tested as whole values.
+    PaintPlaceholdersWithoutMask = PaintPlaceholders | 1 << 6,
+    PaintPlaceholdersWithoutImages = PaintPlaceholders | 1 << 7,
     PaintBoundingBox = 1 << 8,
     SubstituteText = 1 << 9,
     ExludeInnerEdge = 1 << 10
@@ -60,17 +61,20 @@ namespace Fenrinix.Core
 
   public enum DocumentCompression { None, TarGZip }
 
-  /// <summary> Cover bits line up with DocumentCoverType: Photo, Laminated (soft), Kapa and Folio (hard). </summary>
+  /// <summary>
+  /// Cover bits line up with DocumentCoverType: Photo, Laminated (soft), Kapa and Folio (hard).
+  /// Default and the back mask carry the Plain bit, which keeps them out of the cover lists.
+  /// </summary>
   [Flags]
   public enum DocumentCover
   {
-    Default = 0,
     Plain = 1,
+    Default = Plain,
     Photo = 2,
     Laminated = 4,
     Kapa = 8,
     Folio = 16,
-    BackSmartMask = 256 | 512
+    BackSmartMask = Plain | 256 | 512
   }
 
   public enum DocumentCoverBack { Smart = 0, Black = 256, White = 512 }
@@ -89,7 +93,8 @@ namespace Fenrinix.Core
 
   public enum PageSpreadStyle { None, Single, LeftToRight, RightToLeft }
 
-  public enum PageStyle { None, Normal, Regular, FrontCover, BackCover, FrontCoverReverse, BackCoverReverse, PhotoCover }
+  /// <summary>None, Normal and Regular are one style, the inner page: the views test None or Normal.</summary>
+  public enum PageStyle { Regular, None = Regular, Normal = Regular, FrontCover, BackCover, FrontCoverReverse, BackCoverReverse, PhotoCover }
 
   public enum PaperKind { Unknown, Portrait, Landscape, Square }
 

@@ -13,7 +13,7 @@ test calls action=test_mark_paid. Test helpers: test_mark_paid, test_create_code
 State folder: state.json (users with salted password hashes, coupon codes, uploads),
 products.xml (seeded from the program's src/Resources/Bin/Products.xml), manifest.xml (no
 newer version by default) with the files under updates/ as its parts (served at /updates/),
-outbox/ (reset passwords), ftp/ (upload homes, remote Outgoing/ tree with blank PNGs).
+outbox/ (reset passwords), ftp/ (upload homes, remote Outgoing/ tree with blank images).
 
 Standard library and python3-pyftpdlib only; run with Debian's /usr/bin/python3 as root:
   /usr/bin/python3 stubs/server/server.py --state /tmp/fenrinix-state &
@@ -96,11 +96,13 @@ class State:
             with open(manifest, 'w') as f:
                 f.write('<manifest major="0" minor="0"/>\n')
         remote = os.path.join(folder, 'ftp', 'remote')
-        for name in ('Backgrounds/White_LightSQ.png', 'Ornaments/Blank.png'):
+        # One folder, a filter of the browsers, each: backgrounds are read as .jpg, .bmp or .tif.
+        for name, blank in (('Backgrounds/Paper/Cream_Light.bmp', blank_bmp), ('Ornaments/Frames/Blank.png', blank_png)):
             path = os.path.join(remote, 'Outgoing', name)
             if not os.path.exists(path):
+                os.makedirs(os.path.dirname(path), exist_ok=True)
                 with open(path, 'wb') as f:
-                    f.write(blank_png(64, 64))
+                    f.write(blank(64, 64))
         authorizer.add_user(REMOTE_USER, REMOTE_PASS, remote, perm='elr')
         for upload in self.data['uploads'].values():
             if upload['state'] == 'WaitingForFile':
@@ -137,7 +139,7 @@ class State:
             if os.path.isfile(path):
                 rel = os.path.relpath(path, updates).replace(os.sep, '/')
                 with open(path, 'rb') as f:
-                    checksum = hashlib.sha1(f.read()).hexdigest()
+                    checksum = hashlib.md5(f.read()).hexdigest()
                 ET.SubElement(root, 'part', local=rel, remote=base + '/updates/' + rel,
                               length=str(os.path.getsize(path)),
                               timestamp=str(int(os.path.getmtime(path))), checksum=checksum)
@@ -275,6 +277,12 @@ def check_password(user, sha1hex):
     return hmac.compare_digest(user['hash'], hashlib.sha256((user['salt'] + sha1hex).encode()).hexdigest())
 
 
+def blank_bmp(width, height):
+    row = b'\xff' * (width * 3) + b'\0' * (-width * 3 % 4)
+    return (b'BM' + struct.pack('<IHHI', 54 + len(row) * height, 0, 0, 54)
+            + struct.pack('<IiiHHIIiiII', 40, width, height, 1, 24, 0, len(row) * height, 2835, 2835, 0, 0) + row * height)
+
+
 def blank_png(width, height):
     def chunk(kind, data):
         return struct.pack('>I', len(data)) + kind + data + struct.pack('>I', zlib.crc32(kind + data))
@@ -388,10 +396,16 @@ class FtpHandler(FTPHandler):
             FTPHandler.respond(self, resp, logfun)
 
     def ftp_NLST(self, path):
-        # The client lists with "NLST *": take the mask as the folder itself.
-        if os.path.basename(path) == '*':
-            path = os.path.dirname(path)
-        return FTPHandler.ftp_NLST(self, path)
+        # The client lists with "NLST *", answered as a shell's "ls *": a folder by its files
+        # ("Frames/Blank.png"), the form the resource browsers read.
+        if os.path.basename(path) != '*':
+            return FTPHandler.ftp_NLST(self, path)
+        path, names = os.path.dirname(path), []
+        for name in sorted(os.listdir(path)):
+            sub = os.path.join(path, name)
+            names += [name + '/' + n for n in sorted(os.listdir(sub))] if os.path.isdir(sub) else [name]
+        self.push_dtp_data(''.join(n + '\r\n' for n in names).encode(), cmd='NLST')
+        return path
 
 
 def main():

@@ -1,14 +1,18 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Fenrinix.Core;
 using Fenrinix.Core.Generators;
+using Fenrinix.Core.Utils;
 using Fenrinix.Gui;
 using Fenrinix.Gui.Controllers;
 using Fenrinix.Gui.Controllers.Widgets;
 using Fenrinix.Gui.Controllers.Widgets.Details;
 using Fenrinix.Gui.Controllers.Widgets.Tools;
+using Fenrinix.Gui.Dialogs;
+using Fenrinix.Gui.Views;
 using Fenrinix.Gui.Views.Specialized;
 using Xunit;
 
@@ -137,6 +141,53 @@ namespace Fenrinix.Tests
                 int count = document.Pages.Count + 4;
                 details.PageCountComboBox.SelectedItem = count;
                 Assert.Equal(count, document.Pages.Count);
+                controller.Document = null;
+            }
+        }
+
+        [Fact]
+        public void PageListOffersASheetOnAnInnerPhotobookPage()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Click(controller.ActionsWidget, "NewPhotobook");
+                Document document = controller.Document;
+                PageDataView pages = controller.DocumentActionsWidget.Controls.OfType<Panel>()
+                    .SelectMany(panel => panel.Controls.OfType<PageDataView>()).Single();
+
+                // The second entry shows the inside front cover beside page 1: the menu is offered
+                // on page 1 only, which the generator makes Regular and the list tests as Normal.
+                Rectangle entry = pages.GetItemRect(1);
+                Point point = Enumerable.Range(entry.X, entry.Width).Select(x => new Point(x, entry.Y + entry.Height / 3))
+                    .First(p => document.Pages.IndexOf(pages.GetPageAtPoint(p)) == 0);
+                ContextMenuStrip menu = pages.ContextMenuProvider(new DataViewSelection(pages, point, new[] { 1 }));
+                Assert.NotNull(menu);
+
+                int count = document.Pages.Count;
+                menu.Items[0].PerformClick();
+                Assert.Equal(count + 2, document.Pages.Count);
+                controller.Document = null;
+            }
+        }
+
+        [Fact]
+        public void OpeningACalendarKeepsItsLanguageAndWidePaper()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                PreloadDialog.Show(Preferences.Properties.Templates);
+                Document calendar = new Document(Preferences.Current.Templates.FindAll(DocumentStyle.Photocalendar)
+                    .Single(template => template.Paper.Equals(Paper.Cal[2])));
+                // Not the first language of the details' list, which the list selects as it binds.
+                Calendar.Locale locale = Localized.Calendars.Last();
+                calendar.Calendar.Localized = locale;
+
+                controller.Document = calendar;
+                Assert.Same(locale, calendar.Calendar.Localized);
+                // The details show a wide paper as MAXI without reformatting the calendar.
+                Assert.Equal(Paper.Cal[2], calendar.Paper);
                 controller.Document = null;
             }
         }

@@ -117,6 +117,28 @@ namespace Fenrinix.Tests
         }
 
         [Fact]
+        public void EditorFlagsPaintThePlaceholderOfAnEmptyImageField()
+        {
+            // DocumentView and PageDataView paint placeholders, only without the sample image.
+            Page page = new Page();
+            ImageField field = new ImageField();
+            field.Bounds = new RectangleF(20, 20, 120, 80);
+            page.Graphics.Add(field);
+            using (Bitmap screen = new Bitmap(200, 200))
+            {
+                using (Graphics g = Graphics.FromImage(screen))
+                {
+                    Device device = new BitmapDevice(g, DeviceFlags.PaintBackground | DeviceFlags.PaintPlaceholdersWithoutImages,
+                        new RectangleF(0, 0, 200, 200));
+                    Assert.True(device.BeginPage(new SizeF(200, 200), new RectangleF(0, 0, 200, 200)));
+                    page.Paint(device);
+                    device.EndPage();
+                }
+                Assert.NotEqual(screen.GetPixel(10, 10), screen.GetPixel(25, 25));
+            }
+        }
+
+        [Fact]
         public void SlidersKeepTheirValueInRange()
         {
             ScaleSlider slider = new ScaleSlider();

@@ -52,7 +52,7 @@ namespace Fenrinix.Gui.Dialogs
                     {
                         if (p.EndsWith(".png") || p.EndsWith(".bmp") || p.EndsWith(".gif"))
                         {
-                            l = p.Replace('/', '\\');
+                            l = p.Replace('/', System.IO.Path.DirectorySeparatorChar);
                             if (!currentOrnaments.Similar(l)) { u.Add(l); }
                         }
                     }

@@ -201,15 +201,14 @@ namespace Fenrinix.Gui.Dialogs
                 if (!Directory.Exists(destination))
                 {
                     // The destination is created one path segment at a time: for a\b\c, the
-                    // folders a, a\b and a\b\c are checked in turn.
+                    // folders a\, a\b\ and a\b\c\ are checked in turn (a rooted /a/b starts at /).
                     string[] folders = destination.Split(Path.DirectorySeparatorChar);
                     string temp = "";
                     foreach (string folder in folders)
                     {
-                        temp += folder;
+                        temp += folder + Path.DirectorySeparatorChar;
                         if (!Directory.Exists(temp))
                             Directory.CreateDirectory(temp);
-                        temp += Path.DirectorySeparatorChar;
                     }
                 }
                 foreach (Photo photo in sender.cache)
@@ -569,9 +568,9 @@ namespace Fenrinix.Gui.Dialogs
                     {
                         if (item.EndsWith(".jpg") || item.EndsWith(".bmp") || item.EndsWith(".tif"))
                         {
-                            // Server separators become backslashes before the comparison with the
+                            // Server separators become local ones before the comparison with the
                             // user's backgrounds, and names similar to one of those are left out.
-                            string location = item.Replace('/', '\\');
+                            string location = item.Replace('/', Path.DirectorySeparatorChar);
                             if (!photos.Similar(location))
                                 l.Add(location);
                         }

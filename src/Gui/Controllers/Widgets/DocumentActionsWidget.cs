@@ -136,6 +136,7 @@ namespace Fenrinix.Gui.Controllers.Widgets
 			footerPanel.SuspendLayout ();
 			footerPanel.Dock = DockStyle.Bottom;
 			footerPanel.Controls.Add (priceHeader);
+			footerPanel.Controls.Add (cancelButton);
 			footerPanel.Controls.Add (summaryPanel);
 			footerPanel.Location = new System.Drawing.Point(0, 135);
 			footerPanel.Size = new System.Drawing.Size(150, 140);

@@ -89,6 +89,7 @@ namespace Fenrinix.Gui.Controllers.Widgets
             noDataPanel.Dock = DockStyle.Fill;
             noDataPanel.Size = new Size(472, 279);
             noDataPanel.TabStop = false;
+            noDataPanel.Controls.Add(resumeOrderButton);
             noDataPanel.ResumeLayout(false);
 
             dataView = new OrderDataView();

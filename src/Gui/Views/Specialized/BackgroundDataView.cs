@@ -404,7 +404,7 @@ namespace Fenrinix.Gui.Views.Specialized {
                         }
 
                         new BackgroundsBrowserDialog().Run();
-                        RefreshDataSource();
+                        InvalidateData();
                         InvalidateFilterBox();
                     } else {
                         // Box index 0 always means no filter and index 1 is the web action, so

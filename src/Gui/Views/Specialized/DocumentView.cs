@@ -1482,6 +1482,9 @@ namespace Fenrinix.Gui.Views.Specialized
 		    Document document = this.Document;
 		    if (document != null)
 		    {
+			    // The arrow keys pass a vector whose Y points up, while page Y grows downward.
+			    if (Graphic.TestTransformable(graphic))
+				    graphic.Bounds = Geometry.Offset(graphic.Bounds, vector.X, -vector.Y);
 		    }
 	    }
 

@@ -44,7 +44,9 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
             // into it and OnDocumentChanged selects by index.
             CalendarFormatComboBox.Items.Add("Fenrinix 25x20cm");
             CalendarFormatComboBox.Items.Add("MAXI 36x30cm");
-            CalendarFormatComboBox.SelectedValueChanged += new EventHandler(OnCalendarFormatComboBoxSelectedValueChanged);
+            // The user's pick only: the index OnDocumentChanged sets (a wide paper shows MAXI) must
+            // not reformat the document.
+            CalendarFormatComboBox.SelectionChangeCommitted += new EventHandler(OnCalendarFormatComboBoxSelectedValueChanged);
 
             /*** MONTH COUNT ***/
 
@@ -85,7 +87,8 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
             LanguageComboBox.DisplayMember = "Key";
             LanguageComboBox.ValueMember = "Value";
             LanguageComboBox.DataSource = items;
-            LanguageComboBox.SelectedValueChanged += new EventHandler(OnLanguageComboBoxSelectedValueChanged);
+            // The user's pick only: a bound list selects its first entry when the binding connects.
+            LanguageComboBox.SelectionChangeCommitted += new EventHandler(OnLanguageComboBoxSelectedValueChanged);
         }
 
         public ComboBox CalendarFormatComboBox
