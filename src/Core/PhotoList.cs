@@ -559,10 +559,11 @@ namespace Fenrinix.Core {
 
         /// <summary>
         /// The list is unregistered from the Tracker before teardown, so no change callback
-        /// rebuilds files or data while they are being cleared.
+        /// rebuilds files or data while they are being cleared. A finalized list is no longer
+        /// held by the Tracker, whose watchers may be finalized already.
         /// </summary>
         protected virtual void Dispose(bool disposing) {
-            if(this.trackChanges) {
+            if(disposing && this.trackChanges) {
                 foreach(string location in locations) {
                     Tracker.Default.Remove(this, location);
                 }

@@ -191,5 +191,17 @@ namespace Fenrinix.Tests
                 controller.Document = null;
             }
         }
+
+        [Fact]
+        public void EmptyBasketOffersTheUnfinishedOrders()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                OrderWidget basket = ((OrderController)window.GetController(typeof(OrderController))).OrderWidget;
+                // The panel shown for an empty cart carries the link that resumes pending uploads.
+                Panel empty = (Panel)typeof(OrderWidget).GetField("noDataPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(basket);
+                Assert.Equal(Localized.String["ResumeOrderDialog.Action"], empty.Controls.OfType<LinkLabel>().Single().Text);
+            }
+        }
     }
 }
