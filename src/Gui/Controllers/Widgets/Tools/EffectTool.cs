@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-using Fenrinix.Gui.Views;
 using Fenrinix.Gui.Views.Specialized;
 
 namespace Fenrinix.Gui.Controllers.Widgets.Tools
@@ -7,36 +5,16 @@ namespace Fenrinix.Gui.Controllers.Widgets.Tools
     /// <summary>
     /// Editor tab listing the image effects. Effects do not depend on the document.
     /// </summary>
-    public class EffectTool: DocumentEditorWidget.Tool
+    public class EffectTool: ViewTool<EffectDataView>
     {
-        #region Protected Fields
-
-        protected EffectDataView view;
-
-        #endregion
-
-        #region Public Constructors
-
-        public EffectTool(DocumentEditorWidget widget): base(widget) {
-            view = new EffectDataView(widget.SliderDataSource);
-            view.AllowDrag = true;
-            view.BorderStyle = BorderStyle.None;
-            view.Dock = DockStyle.Fill;
-
-            Controls.Add(view);
-            Text = Localized.String["EffectTool.Info"];
+        public EffectTool(DocumentEditorWidget widget)
+            : base(widget, new EffectDataView(widget.SliderDataSource), "EffectTool.Info") {
         }
 
-        #endregion
-
-        #region Public Methods
-
         public override void OnDrawnFirstTime(MainWindow window) {
-            view.ContextMenuProvider = new DataViewContextMenuHandler(Widget.View.ContextMenuProvider);
+            base.OnDrawnFirstTime(window);
             view.Effects = Preferences.Current.Effects;
             view.HasFilterBox = true;
         }
-
-        #endregion
     }
 }

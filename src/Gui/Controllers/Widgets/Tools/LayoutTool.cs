@@ -1,6 +1,4 @@
-using System.Windows.Forms;
 using Fenrinix.Core;
-using Fenrinix.Gui.Views;
 using Fenrinix.Gui.Views.Specialized;
 
 namespace Fenrinix.Gui.Controllers.Widgets.Tools
@@ -8,29 +6,11 @@ namespace Fenrinix.Gui.Controllers.Widgets.Tools
     /// <summary>
     /// Editor tab listing the page layouts that fit the document's paper.
     /// </summary>
-    public class LayoutTool: DocumentEditorWidget.Tool
+    public class LayoutTool: ViewTool<LayoutDataView>
     {
-        #region Protected Fields
-
-        protected LayoutDataView view;
-
-        #endregion
-
-        #region Public Constructors
-
-        public LayoutTool(DocumentEditorWidget widget): base(widget) {
-            view = new LayoutDataView(widget.SliderDataSource);
-            view.AllowDrag = true;
-            view.BorderStyle = BorderStyle.None;
-            view.Dock = DockStyle.Fill;
-
-            Controls.Add(view);
-            Text = Localized.String["LayoutTool.Info"];
+        public LayoutTool(DocumentEditorWidget widget)
+            : base(widget, new LayoutDataView(widget.SliderDataSource), "LayoutTool.Info") {
         }
-
-        #endregion
-
-        #region Public Methods
 
         /// <summary>
         /// Layouts match only a paper, so the list stays empty until a document is open.
@@ -42,16 +22,12 @@ namespace Fenrinix.Gui.Controllers.Widgets.Tools
         }
 
         /// <summary>
-        /// The editor is built after the first document has opened, so that document is handed on
-        /// here. The layouts are read only once the editor is shown, and the filter box needs them.
+        /// The layouts are read only once the editor is shown, and the filter box needs them.
         /// </summary>
         public override void OnDrawnFirstTime(MainWindow window) {
-            OnDocumentChanged(Widget.Controller.Document, new DocumentEventArgs());
-            view.ContextMenuProvider = new DataViewContextMenuHandler(Widget.View.ContextMenuProvider);
+            base.OnDrawnFirstTime(window);
             view.Layouts = Preferences.Current.Layouts;
             view.HasFilterBox = true;
         }
-
-        #endregion
     }
 }

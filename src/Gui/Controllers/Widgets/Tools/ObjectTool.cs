@@ -1,4 +1,3 @@
-using System.Windows.Forms;
 using Fenrinix.Core;
 using Fenrinix.Gui.Views.Specialized;
 
@@ -8,29 +7,11 @@ namespace Fenrinix.Gui.Controllers.Widgets.Tools
     /// Editor tab offering new fields to drop on a page. Calendar fields are offered only for
     /// photo calendars, whose documents have a calendar.
     /// </summary>
-    public class ObjectTool: DocumentEditorWidget.Tool
+    public class ObjectTool: ViewTool<ObjectDataView>
     {
-        #region Protected Fields
-
-        protected ObjectDataView view;
-
-        #endregion
-
-        #region Public Constructors
-
-        public ObjectTool(DocumentEditorWidget widget): base(widget) {
-            view = new ObjectDataView(widget.SliderDataSource);
-            view.AllowDrag = true;
-            view.BorderStyle = BorderStyle.None;
-            view.Dock = DockStyle.Fill;
-
-            Controls.Add(view);
-            Text = Localized.String["ObjectTool.Info"];
+        public ObjectTool(DocumentEditorWidget widget)
+            : base(widget, new ObjectDataView(widget.SliderDataSource), "ObjectTool.Info") {
         }
-
-        #endregion
-
-        #region Public Methods
 
         /// <summary>
         /// A drop inserts a clone, so the listed fields themselves stay outside the document.
@@ -42,15 +23,5 @@ namespace Fenrinix.Gui.Controllers.Widgets.Tools
                     new Graphic[] { new ImageField(), new TextField() };
             }
         }
-
-        /// <summary>
-        /// The editor is built after the first document has opened, so that document is handed on
-        /// here.
-        /// </summary>
-        public override void OnDrawnFirstTime(MainWindow window) {
-            OnDocumentChanged(Widget.Controller.Document, new DocumentEventArgs());
-        }
-
-        #endregion
     }
 }
