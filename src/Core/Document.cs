@@ -270,13 +270,18 @@ namespace Fenrinix.Core {
 		#endregion
 
 		#region Change tracking
+		/// <summary>What BeginUpdate opens, EndUpdate closes as one undo step.</summary>
 		public void BeginUpdate() {
 			updateLevel++;
+			undoManager.Group();
 		}
 
 		public void EndUpdate() {
-			if(updateLevel > 0 && --updateLevel == 0)
-				OnChanged();
+			if(updateLevel > 0) {
+				undoManager.Ungroup();
+				if(--updateLevel == 0)
+					OnChanged();
+			}
 		}
 
 		public void Invalidate(DirtyFlags flags) {
@@ -328,16 +333,20 @@ namespace Fenrinix.Core {
 		#endregion
 
 		#region Undo
+		// The replay is gathered as one change but opens no undo group: a group closed after the
+		// replay would land in the undo list, and UndoManager records the replay as a step itself.
 		public void Undo() {
-			BeginUpdate();
+			updateLevel++;
 			undoManager.Undo();
-			EndUpdate();
+			if(--updateLevel == 0)
+				OnChanged();
 		}
 
 		public void Redo() {
-			BeginUpdate();
+			updateLevel++;
 			undoManager.Redo();
-			EndUpdate();
+			if(--updateLevel == 0)
+				OnChanged();
 		}
 
 		public void ClearUndo() {

@@ -44,11 +44,14 @@ namespace Fenrinix.Win32
                 fileop.wFunc = FO_DELETE;
                 fileop.pFrom = location;
                 fileop.fFlags = FOF_ALLOWUNDO;
-                int ret = SHFileOperation(ref fileop);
+                // Off Windows there is no shell: the stand-in moves the item to the desktop's trash.
+                bool shell = Environment.OSVersion.Platform == PlatformID.Win32NT;
+                int ret = shell ? SHFileOperation(ref fileop) : RecycleBin.SHFileOperation(ref fileop);
                 // A nonzero result means the operation failed, and false is returned.
                 if (ret == 0) {
                     //删除成功，刷新回收站。
-                    SHUpdateRecycleBinIcon();
+                    if (shell)
+                        SHUpdateRecycleBinIcon();
                     return true;
                 }
             } catch (Exception e) {

@@ -48,8 +48,10 @@ from pyftpdlib.servers import FTPServer
 HERE = os.path.dirname(os.path.abspath(__file__))
 REPO = os.path.dirname(os.path.dirname(HERE))
 WS_PATH = '/ws'
-# The client hashes its passwords with this prefix (WebCredential.Salt); needed to set a reset one.
-CLIENT_SALT = 'Evleno'
+# The client hashes its passwords with this prefix, needed to set a reset one: read at start from
+# WebCredential.Salt in the client's own source.
+with open(os.path.join(REPO, 'src', 'Core', 'Net', 'WebCredential.cs'), encoding='utf-8') as f:
+    CLIENT_SALT = re.search(r'string Salt = "([^"]*)"', f.read()).group(1)
 REMOTE_USER, REMOTE_PASS = '<ftp-user>', '<ftp-password>'
 USER_FIELDS = ('firstname', 'lastname', 'phoneArea', 'phone', 'email', 'country', 'county',
                'city', 'street', 'building', 'apartment', 'zipcode', 'comments', 'subscribe')

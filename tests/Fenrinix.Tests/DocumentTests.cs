@@ -144,6 +144,48 @@ namespace Fenrinix.Tests
         }
 
         [Fact]
+        public void UndoAndRedoTakeAMultiStepEditAsOneStep()
+        {
+            Document document = Create(DocumentStyle.Photobook, photo, photo2);
+            Assert.True(document.Open());
+            Page page = document.Pages[2];
+            Graphic top = new TextField { Bounds = new RectangleF(10, 10, 100, 80) };
+            page.Graphics.Add(new ImageField { Bounds = new RectangleF(10, 10, 100, 80) });
+            page.Graphics.Add(top);
+            document.ClearUndo();
+
+            // Arrange › Send to back.
+            page.Graphics.Move(top, -2);
+            document.Undo();
+            Assert.Same(top, page.Graphics[page.Graphics.Count - 1]);
+            document.Redo();
+            Assert.Same(top, page.Graphics[0]);
+
+            int count = document.Pages.Count;
+            page.InsertSheet();
+            document.Undo();
+            Assert.Equal(count, document.Pages.Count);
+            Assert.Same(page, document.Pages[2]);
+            document.Redo();
+            Assert.Equal(count + 2, document.Pages.Count);
+            Assert.Same(page, document.Pages[4]);
+
+            top.Rotation = 90;
+            top.FlipHorizontally = true;
+            top.ResetTransform();
+            document.Undo();
+            Assert.Equal(90, top.Rotation);
+            Assert.True(top.FlipHorizontally);
+            document.Redo();
+            Assert.Equal(0, top.Rotation);
+            Assert.False(top.FlipHorizontally);
+            document.Undo();
+            document.Undo();
+            Assert.False(top.FlipHorizontally);
+            Assert.Equal(90, top.Rotation);
+        }
+
+        [Fact]
         public void ValidationReportsBlankPagesAndBlankFieldsOfFilledPages()
         {
             Document document = Create(DocumentStyle.Photobook);

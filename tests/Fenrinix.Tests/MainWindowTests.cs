@@ -120,6 +120,31 @@ namespace Fenrinix.Tests
             }
         }
 
+        // A start page link, as the browser reports it before it goes there.
+        static void Navigate(DocumentController controller, string url)
+        {
+            typeof(WebBrowserWidget).GetMethod("OnWebBrowserNavigating", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(controller.WebBrowserWidget, new object[] { null, new WebBrowserNavigatingEventArgs(new Uri(url), null) });
+        }
+
+        [Fact]
+        public void StartPagePostcardAndPosterShowTheirOwnFormat()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Navigate(controller, "http://open/postcard/15_10");
+                Assert.Equal(Paper.K8, controller.Document.Paper);
+                PostcardDetailsView postcard = Assert.IsType<PostcardDetailsView>(controller.DocumentActionsWidget.Controls["Details"]);
+                Assert.Equal(Localized.Paper(Paper.K8), postcard.PaperFormatComboBox.Text);
+
+                Navigate(controller, "http://open/poster/a4");
+                Assert.Equal(Paper.A4, controller.Document.Paper);
+                PosterDetailsView poster = Assert.IsType<PosterDetailsView>(controller.DocumentActionsWidget.Controls["Details"]);
+                Assert.Equal(Paper.A4, poster.PaperFormatComboBox.SelectedValue);
+            }
+        }
+
         [Fact]
         public void PhotobookDetailsReformatAndResizeTheDocument()
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Text;
@@ -166,6 +167,31 @@ namespace Fenrinix.Tests
                 Assert.NotEqual(Checksum.Crc32.Compute(new FileInfo(head)), Checksum.Crc32.Compute(new FileInfo(whole)));
             }
             finally { File.Delete(whole); File.Delete(head); }
+        }
+
+        [Fact]
+        public void MoveToTrashPutsThePhotoIntoTheDesktopTrash()
+        {
+            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            string folder = Path.Combine(Path.GetTempPath(), "UtilsTests." + Guid.NewGuid().ToString("N"));
+            string trash = Path.Combine(folder, "data", "Trash");
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
+            try
+            {
+                string photo = Path.Combine(folder, "my photo.jpg");
+                File.WriteAllText(photo, "photo");
+                Assert.True(Win32.External.MoveToTrash(photo));
+                Assert.False(File.Exists(photo));
+                Assert.Equal("photo", File.ReadAllText(Path.Combine(trash, "files", "my photo.jpg")));
+                string info = File.ReadAllText(Path.Combine(trash, "info", "my photo.jpg.trashinfo"));
+                Assert.StartsWith("[Trash Info]\nPath=" + photo.Replace(" ", "%20") + "\nDeletionDate=" + DateTime.Now.ToString("yyyy-MM-dd"), info);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -270,9 +270,12 @@ namespace Fenrinix.Core.Utils {
                 UndoGroup undoGroup = undoList[undoList.Count - 1];
                 undoList.RemoveAt(undoList.Count - 1);
 
-                // The mode sends calls recorded by the replayed methods to the redo stack.
+                // The mode sends calls recorded by the replayed methods to the redo stack, and the
+                // group makes them one redo step.
                 mode = UndoMode.OnUndo;
+                Group();
                 undoGroup.Invoke();
+                Ungroup();
                 mode = UndoMode.Default;
             }
         }
@@ -281,9 +284,12 @@ namespace Fenrinix.Core.Utils {
             if (CanRedo) {
                 UndoGroup redoGroup = redoStack.Pop();
 
-                // The mode sends calls recorded by the replayed methods back to the undo list.
+                // The mode sends calls recorded by the replayed methods back to the undo list, and
+                // the group makes them one undo step.
                 mode = UndoMode.OnRedo;
+                Group();
                 redoGroup.Invoke();
+                Ungroup();
                 mode = UndoMode.Default;
             }
         }

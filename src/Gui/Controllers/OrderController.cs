@@ -251,10 +251,11 @@ namespace Fenrinix.Gui.Controllers {
 
                 if (!object.Equals(previousDocument, value)) {
                     if (previousDocument != null) {
-                        // The old document is detached and the index reset before Dispose, so the
-                        // paginator never holds a disposed document.
-                        this.paginator.Document = null;
+                        // The index is reset while the old document still gives it a view, and the
+                        // document is detached before Dispose, so the paginator never holds a
+                        // disposed document.
                         this.paginator.SelectedIndex = 0;
+                        this.paginator.Document = null;
                         previousDocument.Dispose();
                     }
 

@@ -48,7 +48,7 @@ namespace Fenrinix.Gui.Controllers.Widgets {
             toolstrip.AutoSize = false;
             toolstrip.BackColor = Color.Transparent;
             toolstrip.CanOverflow = false;
-            toolstrip.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            toolstrip.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             toolstrip.GripStyle = ToolStripGripStyle.Hidden;
             // Button images are scaled to 128 by 64.
             toolstrip.ImageScalingSize = new System.Drawing.Size(128, 64);
@@ -165,7 +165,14 @@ namespace Fenrinix.Gui.Controllers.Widgets {
             // Layout is resumed only after every item has been added, so the stack is measured
             // once.
             toolstrip.ResumeLayout(false);
+            // The strip keeps its stacked height, and the widget scrolls where the column is
+            // shorter.
+            int height = toolstrip.Padding.Vertical;
+            foreach (ToolStripItem item in toolstrip.Items)
+                height += item.Height + item.Margin.Vertical;
+            toolstrip.Height = height;
             SuspendLayout();
+            AutoScroll = true;
             Controls.Add(toolstrip);
             Size = new Size(120, 311);
             Text = Localized.String["Actions.Info"];
@@ -219,6 +226,7 @@ namespace Fenrinix.Gui.Controllers.Widgets {
                         break;
                     case Operations.NewPoster:
                         PreloadDialog.Show(Preferences.Properties.Editor);
+                        PosterGenerator.Blank.Style = DocumentStyle.Poster;
                         PosterGenerator.Blank.Background = Preferences.Current.Backgrounds.DefaultBackground;
                         Controller.Document = PosterGenerator.Blank.CreateDocument(Preferences.Current.Layouts);
                         break;

@@ -21,8 +21,8 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
 		}
 
 		/// <summary>
-		/// Item order is K1, K2, K6, K3, K4, K5. Both index switches below depend on it, so index 2
-		/// is K6, not K3.
+		/// Item order is K1, K2, K6, K3, K4, K5 folded, then K7 to K12 flat. Both index switches
+		/// below depend on it, so index 2 is K6, not K3.
 		/// </summary>
 		public ComboBox PaperFormatComboBox
 		{
@@ -205,6 +205,12 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
                 Localized.Paper(Paper.K5),
                 Localized.String["folded.Info"]
             ));
+            PaperFormatComboBox.Items.Add(Localized.Paper(Paper.K7));
+            PaperFormatComboBox.Items.Add(Localized.Paper(Paper.K8));
+            PaperFormatComboBox.Items.Add(Localized.Paper(Paper.K9));
+            PaperFormatComboBox.Items.Add(Localized.Paper(Paper.K10));
+            PaperFormatComboBox.Items.Add(Localized.Paper(Paper.K11));
+            PaperFormatComboBox.Items.Add(Localized.Paper(Paper.K12));
 			PaperFormatComboBox.SelectedIndex = index;
 			PaperFormatComboBox.SelectedValueChanged += new EventHandler (OnPaperFormatComboBoxSelectedValueChanged);
 		}

@@ -20,7 +20,8 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
             PaperFormatComboBox.ValueMember = "Value";
             // The poster paper sizes come from preferences. Each entry's Value is a Paper.
             PaperFormatComboBox.DataSource = Preferences.UI.Posters;
-            PaperFormatComboBox.SelectedValueChanged += new EventHandler(OnPaperFormatComboBoxSelectedValueChanged);
+            // Only the user's pick reformats: binding the list selects its first entry too.
+            PaperFormatComboBox.SelectionChangeCommitted += new EventHandler(OnPaperFormatComboBoxSelectedValueChanged);
         }
 
         public ComboBox PaperFormatComboBox
