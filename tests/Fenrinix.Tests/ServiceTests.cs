@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
@@ -101,6 +102,16 @@ namespace Fenrinix.Tests
                 message = RunJob(dialog => OnProgress(dialog, state));
                 manifest = state.Manifest;
                 return state.Products;
+            }
+        }
+
+        /// <summary>Ticks every listed background and presses OK.</summary>
+        private class BackgroundsBrowser : BackgroundsBrowserDialog
+        {
+            public void DownloadAll()
+            {
+                OnSelectAllClick(this, EventArgs.Empty);
+                OnOkClick(this, EventArgs.Empty);
             }
         }
 
@@ -263,6 +274,37 @@ namespace Fenrinix.Tests
             finally
             {
                 Directory.Delete(Path.GetDirectoryName(local), true);
+            }
+        }
+
+        [Fact]
+        public void RemoteBackgroundIsListedAndDownloaded()
+        {
+            // Downloads land in the user's pictures, here a new folder; the program's list of the
+            // user's backgrounds is made before, at the real one.
+            Assert.NotNull(Preferences.Current.Backgrounds);
+            string pictures = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string saved = Environment.GetEnvironmentVariable("XDG_PICTURES_DIR");
+            Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", pictures);
+            try
+            {
+                string[] listed;
+                using (BackgroundsBrowser dialog = new BackgroundsBrowser())
+                {
+                    listed = dialog.Locations;
+                    dialog.DownloadAll();
+                }
+                Assert.NotEmpty(listed);
+                string[] files = Directory.GetFiles(Preferences.Locations.UserBackgrounds, "*", SearchOption.AllDirectories);
+                Assert.Equal(listed.Select(Path.GetFileName), files.Select(Path.GetFileName));
+                byte[] bmp = File.ReadAllBytes(files[0]);
+                Assert.Equal(new[] { (byte)'B', (byte)'M' }, new[] { bmp[0], bmp[1] });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", saved);
+                if (Directory.Exists(pictures))
+                    Directory.Delete(pictures, true);
             }
         }
     }

@@ -1,16 +1,70 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Fenrinix.Core;
 using Fenrinix.Core.Evaluators;
 using Fenrinix.Core.Utils;
+using Fenrinix.Gui.Dialogs;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Fenrinix.Tests
 {
     public class UtilsTests
     {
+        /// <summary>
+        /// Runs a job with the data folder of a new user, so the user's own settings and logs stay
+        /// as they are.
+        /// </summary>
+        private static void WithNewDataFolder(Action<string> job)
+        {
+            string data = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(data);
+            string saved = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            try
+            {
+                Assert.StartsWith(data, Preferences.Folder);
+                job(data);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", saved);
+                Directory.Delete(data, true);
+            }
+        }
+
+        /// <summary>Presses the export button; the save dialog it opens is answered with the file.</summary>
+        private class LogExport : PreferencesDialog
+        {
+            public void Export(string file)
+            {
+                EventHandler answer = null;
+                answer = delegate
+                {
+                    Form save = Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Modal);
+                    if (save != null)
+                    {
+                        Application.Idle -= answer;
+                        save.Controls.OfType<ComboBox>().First(box => box.Text == "Log").Text = file;
+                        save.AcceptButton.PerformClick();
+                    }
+                };
+                Application.Idle += answer;
+                try
+                {
+                    OnExportLogsButtonClicked(this, EventArgs.Empty);
+                }
+                finally
+                {
+                    Application.Idle -= answer;
+                }
+            }
+        }
+
         [Fact]
         public void ConvertRectAndPointMapBetweenRectanglesAndBack()
         {
@@ -172,26 +226,70 @@ namespace Fenrinix.Tests
         [Fact]
         public void MoveToTrashPutsThePhotoIntoTheDesktopTrash()
         {
-            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            string folder = Path.Combine(Path.GetTempPath(), "UtilsTests." + Guid.NewGuid().ToString("N"));
-            string trash = Path.Combine(folder, "data", "Trash");
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
-            try
+            WithNewDataFolder(data =>
             {
-                string photo = Path.Combine(folder, "my photo.jpg");
+                string photo = Path.Combine(data, "my photo.jpg");
                 File.WriteAllText(photo, "photo");
                 Assert.True(Win32.External.MoveToTrash(photo));
                 Assert.False(File.Exists(photo));
-                Assert.Equal("photo", File.ReadAllText(Path.Combine(trash, "files", "my photo.jpg")));
-                string info = File.ReadAllText(Path.Combine(trash, "info", "my photo.jpg.trashinfo"));
+                Assert.Equal("photo", File.ReadAllText(Path.Combine(data, "Trash", "files", "my photo.jpg")));
+                string info = File.ReadAllText(Path.Combine(data, "Trash", "info", "my photo.jpg.trashinfo"));
                 Assert.StartsWith("[Trash Info]\nPath=" + photo.Replace(" ", "%20") + "\nDeletionDate=" + DateTime.Now.ToString("yyyy-MM-dd"), info);
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void PreferencesAreKeptAcrossARestart()
+        {
+            WithNewDataFolder(data =>
             {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-                Directory.Delete(folder, true);
-            }
+                Preferences preferences = new Preferences();
+                preferences.GridColor = Color.Navy;
+                preferences.GridSize = 12.5f;
+                preferences.AutoUpdateFrequency = AutoUpdateFrequency.Never;
+                // Recent documents are kept while their files exist.
+                string recent = Path.Combine(data, "summer.ord");
+                File.WriteAllText(recent, "");
+                preferences.AddToRecents(recent);
+                // As the main window saves them on closing, then the next start reads them.
+                preferences.Save();
+
+                Preferences restarted = new Preferences();
+                Assert.Equal(Color.Navy.ToArgb(), restarted.GridColor.ToArgb());
+                Assert.Equal(12.5f, restarted.GridSize);
+                Assert.Equal(AutoUpdateFrequency.Never, restarted.AutoUpdateFrequency);
+                Assert.Equal(new[] { recent }, restarted.Recents);
+            });
+        }
+
+        [Fact]
+        public void LogExportZipsTheLog()
+        {
+            WithNewDataFolder(data =>
+            {
+                // The log as Main starts it, in the data folder.
+                ILogger handler = Log.Handler;
+                Log.Handler = new L4NLogger();
+                try
+                {
+                    Log.Info("Exported line {0}", 42);
+                    string zip = Path.Combine(data, "Export.zip");
+                    using (LogExport dialog = new LogExport())
+                        dialog.Export(zip);
+
+                    using (ZipFile file = new ZipFile(zip))
+                    {
+                        ZipEntry entry = file.GetEntry("Log.txt");
+                        Assert.NotNull(entry);
+                        using (StreamReader reader = new StreamReader(file.GetInputStream(entry)))
+                            Assert.Contains("Exported line 42", reader.ReadToEnd());
+                    }
+                }
+                finally
+                {
+                    Log.Handler = handler;
+                }
+            });
         }
     }
 }

@@ -3,8 +3,14 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Fenrinix.Core;
+using Fenrinix.Core.Generators;
+using Fenrinix.Core.Paginators;
+using Fenrinix.Gui;
+using Fenrinix.Gui.Controllers;
+using Fenrinix.Gui.Dialogs;
 using Fenrinix.Gui.Views;
 using Fenrinix.Gui.Views.Specialized;
 using Xunit;
@@ -27,6 +33,18 @@ namespace Fenrinix.Tests
                 using (Graphics g = Graphics.FromImage(bitmap))
                     g.Clear(color);
                 bitmap.Save(file, ImageFormat.Jpeg);
+            }
+        }
+
+        /// <summary>Types into the editor's text box and presses OK.</summary>
+        private class TextEditor : TextEditorDialog
+        {
+            public TextEditor(TextField text) : base(text) { }
+
+            public void Type(string value)
+            {
+                textBox.Text = value;
+                OnOkButtonClicked(this, EventArgs.Empty);
             }
         }
 
@@ -164,6 +182,117 @@ namespace Fenrinix.Tests
                 source.Value = 1000;
                 Assert.Equal(192, view.TileSize);
             }
+        }
+
+        [Fact]
+        public void TextFromTheEditorIsSavedAndOpened()
+        {
+            string folder = NewFolder();
+            Document document = new PostcardGenerator().CreateDocument(Preferences.Current.Layouts);
+            Assert.True(document.Open());
+            TextField field = new TextField { Bounds = new RectangleF(20, 20, 200, 40) };
+            document.Pages[0].Graphics.Add(field);
+
+            // As DocumentView's edit command runs the editor: previews on, one undo step kept on OK.
+            using (TextEditor editor = new TextEditor(field))
+            {
+                editor.AllowPreview = true;
+                document.UndoManager.Group(true);
+                editor.Type("Tere, Tõnis!");
+                document.UndoManager.Ungroup(editor.DialogResult == DialogResult.OK);
+            }
+            Assert.Equal("Tere, Tõnis!", field.Text);
+
+            document.Location = Path.Combine(folder, "card.ord");
+            Assert.True(document.ToFile(DocumentCompression.TarGZip, null));
+            Document copy = Document.FromFile(document.Location);
+            Assert.True(copy.Open());
+            Assert.Contains("Tere, Tõnis!", copy.Pages[0].FindTextFields(true).Select(text => text.Text));
+            document.Dispose();
+            copy.Dispose();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void ToolDropsApplyLayoutObjectEffectAndBackgroundToThePage()
+        {
+            // The main window with the document controller alone; it makes itself the documents'
+            // synchronization context, which comes back after.
+            IDocumentSynchronizationContext context = Document.SynchronizationContext;
+            try
+            {
+                using (MainWindow window = new MainWindow(null, new Type[] { typeof(DocumentController) }))
+                {
+                    window.Show();
+                    DocumentController controller = (DocumentController)window.SelectedController;
+                    controller.Document = new PosterGenerator().CreateDocument(Preferences.Current.Layouts);
+                    Page page = controller.Document.Pages[0];
+                    DocumentView view = controller.DocumentEditorWidget.View;
+                    // Layouts, effects, backgrounds, ornaments and objects, as the tool tabs list them.
+                    DataView[] tools = controller.DocumentEditorWidget.Controls.OfType<TabControl>().Single().TabPages
+                        .Cast<TabPage>().Select(tool => (DataView)tool.Controls[0]).ToArray();
+
+                    // Each item is dropped on the middle of the frame, where the poster lies.
+                    Rectangle frame = view.FrameRectangle;
+                    Point point = view.PointToScreen(new Point(frame.X + frame.Width / 2, frame.Y + frame.Height / 2));
+                    MethodInfo onDragDrop = typeof(DocumentView).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance);
+                    Func<DataView, int, object> drop = (tool, index) =>
+                    {
+                        // Dragged from the tab as drawn on screen, which sizes the listed objects.
+                        using (Bitmap screen = new Bitmap(tool.Width, tool.Height))
+                            tool.DrawToBitmap(screen, new Rectangle(Point.Empty, tool.Size));
+                        object item = tool.DataSource.GetDragItem(index);
+                        onDragDrop.Invoke(view, new object[] { new DragEventArgs(new DataObject(item), 0, point.X, point.Y, DragDropEffects.Copy, DragDropEffects.Copy) });
+                        return item;
+                    };
+
+                    Layout layout = LayoutData.Convert(drop(tools[0], 3));
+                    Assert.Equal(layout.ImageRuleCount, page.FindImageFields(true).Count);
+                    // A new image field between the layout's, which takes the effect dropped on it.
+                    Graphic added = ObjectData.Convert(drop(tools[4], 0));
+                    ImageField field = Assert.IsType<ImageField>(page.Graphics[page.Graphics.Count - 1]);
+                    Assert.NotSame(added, field);
+                    Effect effect = EffectData.Convert(drop(tools[1], 4));
+                    Assert.Equal(effect.ID, field.Effect?.ID);
+                    Background background = BackgroundData.Convert(drop(tools[2], 1));
+                    Assert.Same(background, page.Background);
+                    controller.Document = null;
+                }
+            }
+            finally
+            {
+                Document.SynchronizationContext = context;
+            }
+        }
+
+        [Fact]
+        public void PreviewPagesAPhotobookWithItsPhotoCoverAcrossTheFirstView()
+        {
+            string folder = NewFolder();
+            PhotobookGenerator generator = new PhotobookGenerator { Cover = DocumentCover.Photo, Layout = PhotobookLayoutStyle.Few };
+            for (int i = 0; i < 6; i++)
+            {
+                generator.Images.Add(Path.Combine(folder, "p" + i + ".jpg"));
+                SavePhoto(generator.Images[i], 40, Color.Red);
+            }
+            Document book = generator.CreateDocument(Preferences.Current.Layouts);
+            Assert.True(book.Open());
+
+            using (DocumentPreviewDialog dialog = new DocumentPreviewDialog(book))
+            {
+                Paginator paginator = ((DocumentView)dialog.Controls[0]).Paginator;
+                // The photo cover lies open across the first view, each half at the paper's size as an
+                // empty slot is.
+                Page cover = book.SpecialPages[PageStyle.PhotoCover];
+                Assert.Equal(new[] { cover, cover }, paginator[0]);
+                Assert.Equal(paginator.GetLayoutSize(new Page[2], 0, Size.Empty), paginator.GetLayoutSize(paginator[0], 0, Size.Empty));
+                // Then the pages, two to a view, with all the photos.
+                Page[] pages = Enumerable.Range(1, paginator.Count - 1).SelectMany(i => paginator[i]).Where(p => p != null && p.Style == PageStyle.Regular).ToArray();
+                Assert.Equal(book.Pages, pages);
+                Assert.Equal(6, pages.Sum(p => p.FindImageFields(false).Count));
+            }
+            book.Dispose();
+            Directory.Delete(folder, true);
         }
     }
 }
