@@ -1,10 +1,13 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Fenrinix.Core;
 using Fenrinix.Core.Generators;
+using Fenrinix.Core.Net;
 using Fenrinix.Core.Utils;
 using Fenrinix.Gui;
 using Fenrinix.Gui.Controllers;
@@ -26,18 +29,28 @@ namespace Fenrinix.Tests
         // A main window makes itself the documents' synchronization context. Once disposed it
         // would swallow the completions that later tests wait for, so the old one comes back.
         readonly IDocumentSynchronizationContext context = Document.SynchronizationContext;
+        // A test's photo folder is made the library's and the desktop's; both get theirs back.
+        readonly string library = Preferences.Current.PhotoLibrary.Location;
+        readonly string desktop = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
+        string folder;
 
         public void Dispose()
         {
             Document.SynchronizationContext = context;
+            if (folder != null)
+            {
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
+                SetLibrary(library);
+                Directory.Delete(folder, true);
+            }
         }
 
         // The controller list of MainWindow.Main, in its order, and shown as Application.Run
-        // shows it. No command line: null skips OnShown's start-up jobs (update check, first-launch
-        // help), which open windows of their own.
-        static MainWindow NewMainWindow()
+        // shows it. No command line (null) skips OnShown's start-up jobs (update check,
+        // first-launch help), which open windows of their own.
+        static MainWindow NewMainWindow(string[] args = null)
         {
-            MainWindow window = new MainWindow(null, new Type[] {
+            MainWindow window = new MainWindow(args, new Type[] {
                 typeof(DocumentController), typeof(OrderController), typeof(PreferencesController),
                 typeof(UpdateController), typeof(HelpController) });
             window.Show();
@@ -65,6 +78,69 @@ namespace Fenrinix.Tests
             box.SelectedValue = value;
             typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(box, new object[] { EventArgs.Empty });
+        }
+
+        // A handler the program keeps to itself, called as its event calls it.
+        static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        // Answers the modal dialog of type T that the next action shows: the user's picks, then
+        // its OK button's handler, which a failed pick doesn't keep from closing it. Mono raises
+        // Idle in the dialog's own message loop.
+        static void WhenShown<T>(Action<T> choose) where T : Form
+        {
+            EventHandler idle = null;
+            idle = delegate
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.Visible);
+                if (dialog != null)
+                {
+                    Application.Idle -= idle;
+                    try
+                    {
+                        choose(dialog);
+                    }
+                    finally
+                    {
+                        Call(dialog, "OnOkButtonClicked", dialog, EventArgs.Empty);
+                    }
+                }
+            };
+            Application.Idle += idle;
+        }
+
+        // Photos in a new folder, made the library's current folder. Mono roots a folder tree at
+        // XDG_DESKTOP_DIR, so the trees built from now on show the folder at their top.
+        string[] NewLibraryPhotos(int count)
+        {
+            folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string[] photos = Enumerable.Range(0, count).Select(i => Path.Combine(folder, "p" + i + ".jpg")).ToArray();
+            foreach (string photo in photos)
+            {
+                using (Bitmap bitmap = new Bitmap(64, 48))
+                    bitmap.Save(photo, ImageFormat.Jpeg);
+            }
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", folder);
+            SetLibrary(folder);
+            return photos;
+        }
+
+        // The library's folder tree, one for all windows, takes the library to a folder it shows:
+        // it is built again around the new folder.
+        static void SetLibrary(string location)
+        {
+            FolderView tree = PhotoLibraryWidget.SharedFolderView;
+            tree.DataSource = null;
+            Preferences.Current.PhotoLibrary.Location = location;
+            tree.DataSource = Preferences.Current.PhotoLibrary;
         }
 
         [Fact]
@@ -146,6 +222,34 @@ namespace Fenrinix.Tests
         }
 
         [Fact]
+        public void PostcardAndPosterFromActionsHaveTheirStyleAndPaper()
+        {
+            PosterSize size = PosterGenerator.Blank.Size;
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Click(controller.ActionsWidget, "NewPostcard");
+                Assert.Equal(DocumentStyle.Postcard, controller.Document.Style);
+                Assert.Equal(PostcardGenerator.Blank.Paper, controller.Document.Paper);
+                controller.Document = null;
+
+                // The size the start page's poster/a3 link leaves on the shared generator.
+                PosterGenerator.Blank.Size = PosterSize.A3;
+                try
+                {
+                    Click(controller.ActionsWidget, "NewPoster");
+                }
+                finally
+                {
+                    PosterGenerator.Blank.Size = size;
+                }
+                Assert.Equal(DocumentStyle.Poster, controller.Document.Style);
+                Assert.Equal(Paper.A3, controller.Document.Paper);
+                controller.Document = null;
+            }
+        }
+
+        [Fact]
         public void PhotobookDetailsReformatAndResizeTheDocument()
         {
             using (MainWindow window = NewMainWindow())
@@ -197,6 +301,67 @@ namespace Fenrinix.Tests
         }
 
         [Fact]
+        public void PhotobookWizardPutsTheChosenPhotosCoverAndBackgroundIntoTheBook()
+        {
+            string[] photos = NewLibraryPhotos(6);
+            string cover = null;
+            Background background = null;
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                WhenShown<PhotobookWizardDialog>(wizard =>
+                {
+                    // Photos pane: all of the library's folder.
+                    wizard.SelectedPane = wizard.NextPane;
+                    Call(wizard, "OnPrimaryButtonClicked", null, EventArgs.Empty);
+                    // Front cover pane: the third photo, not the first that a book without a choice
+                    // gets.
+                    wizard.SelectedPane = wizard.NextPane;
+                    PhotoDataView covers = Field<PhotoDataView>(wizard.SelectedPane, "photoView");
+                    covers.SelectedIndex = 2;
+                    cover = covers.SelectedPhoto.Location;
+                    Call(wizard.SelectedPane, "OnPhotoViewItemClicked", covers, EventArgs.Empty);
+                    // Background pane: a colour, not the cover's picture.
+                    wizard.SelectedPane = wizard.NextPane;
+                    BackgroundDataView backgrounds = Field<BackgroundDataView>(wizard.SelectedPane, "view");
+                    backgrounds.SelectedIndex = Enumerable.Range(0, backgrounds.Count).First(i => backgrounds[i] != null && backgrounds[i].IsColor);
+                    background = backgrounds.SelectedBackground;
+                    Call(wizard.SelectedPane, "OnBackgroundViewItemClicked", backgrounds, EventArgs.Empty);
+                });
+                Click(controller.ActionsWidget, "NewPhotobookWithWizard");
+
+                Document book = controller.Document;
+                Assert.All(photos, photo => Assert.True(book.Resources.IsIncluded(photo), photo));
+                Assert.Contains(book.Resources.Resolve(cover), book.SpecialPages.Cast<Page>()
+                    .SelectMany(page => page.Graphics.OfType<ImageField>()).Select(field => field.Location));
+                Assert.All(book.Pages, page => Assert.Equal(background, page.Background));
+                controller.Document = null;
+            }
+        }
+
+        [Fact]
+        public void PhotobookFromFolderPutsEveryPhotoOfTheLibraryFolderOnAPage()
+        {
+            string[] photos = NewLibraryPhotos(7);
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                // The dialog's defaults: first paper, first theme, normal layout.
+                WhenShown<PhotobookFromFolderDialog>(dialog => { });
+                Click(controller.ActionsWidget, "NewPhotobookFromFolder");
+
+                Document book = controller.Document;
+                Assert.All(photos, photo => Assert.True(book.Resources.IsIncluded(photo), photo));
+                Size range = PhotobookGenerator.ImagesPerPage(PhotobookLayoutStyle.Normal);
+                int[] counts = book.Pages.Cast<Page>().Select(page => page.Graphics.OfType<ImageField>().Count(field => !field.IsEmpty))
+                    .Where(count => count > 0).ToArray();
+                Assert.Equal(photos.Length, counts.Sum());
+                Assert.All(counts, count => Assert.InRange(count, range.Width, range.Height));
+                controller.Document = null;
+            }
+        }
+
+        [Fact]
         public void OpeningACalendarKeepsItsLanguageAndWidePaper()
         {
             using (MainWindow window = NewMainWindow())
@@ -226,6 +391,125 @@ namespace Fenrinix.Tests
                 // The panel shown for an empty cart carries the link that resumes pending uploads.
                 Panel empty = (Panel)typeof(OrderWidget).GetField("noDataPanel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(basket);
                 Assert.Equal(Localized.String["ResumeOrderDialog.Action"], empty.Controls.OfType<LinkLabel>().Single().Text);
+            }
+        }
+
+        [Fact]
+        public void LargePosterLinkMakesTheChosenKindOnItsPaper()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Paper paper = null;
+                WhenShown<PosterHQDialog>(dialog =>
+                {
+                    // A 10 mm board, upright, the third size.
+                    Field<RadioButton>(dialog, "base10mmRadioButton").Checked = true;
+                    Field<RadioButton>(dialog, "sizePortraitRadioButton").Checked = true;
+                    DataView sizes = Field<DataView>(dialog, "posterView");
+                    sizes.SelectedIndex = 2;
+                    paper = (Paper)sizes.SelectedDataItem;
+                });
+                try
+                {
+                    Call(controller.WebBrowserWidget, "OnWebBrowserNavigating", null,
+                        new WebBrowserNavigatingEventArgs(new Uri("http://open/posterhq/kapa"), null));
+                }
+                finally
+                {
+                    // The dialog leaves its kind on the shared generator, which the Actions
+                    // column's poster would take on.
+                    PosterGenerator.Blank.Style = DocumentStyle.Poster;
+                }
+
+                Assert.Equal(DocumentStyle.PosterKapa10, controller.Document.Style);
+                Assert.True(paper.IsPortrait);
+                Assert.Same(paper, controller.Document.Paper);
+                controller.Document = null;
+            }
+        }
+
+        [Fact]
+        public void GiftCardLinkPutsTheCardIntoTheBasketAndShowsIt()
+        {
+            Order order = Preferences.Current.Order;
+            WebCredential credential = Preferences.Current.PCredentials;
+            // What the login dialog's OK keeps, so the basket opens without asking.
+            Preferences.Current.PCredentials = new WebCredential("giftcard", "secret", true);
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                int count = order.Count;
+                try
+                {
+                    Call(controller.WebBrowserWidget, "OnWebBrowserNavigating", null,
+                        new WebBrowserNavigatingEventArgs(new Uri("http://open/card/10"), null));
+                    Assert.Equal(count + 1, order.Count);
+                    Assert.Equal("GC10", order.Last().BaseID);
+                    Assert.Same(window.GetController(typeof(OrderController)), window.SelectedController);
+                }
+                finally
+                {
+                    Preferences.Current.PCredentials = credential;
+                    if (order.Count > count)
+                    {
+                        order.RemoveAt(order.Count - 1);
+                        order.Invalidate();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void HelpShowsTheHelpText()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                MainWindow.Controller help = window.GetController(typeof(HelpController));
+                window.SelectedController = help;
+                // Help opens its window beside the current controller, which stays selected.
+                Assert.IsType<DocumentController>(window.SelectedController);
+                using (RichTextDialog dialog = Field<RichTextDialog>(help, "dialog"))
+                {
+                    Assert.True(dialog.Visible);
+                    Assert.Equal(Localized.String["HelpDialog.Title"], dialog.Text);
+                    Assert.Contains("Choose a product on the start page", Field<RichTextBox>(dialog, "textBox").Text);
+                }
+            }
+        }
+
+        [Fact]
+        public void DocumentNamedOnTheCommandLineOpensInTheEditor()
+        {
+            string location = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ord");
+            using (Document card = new PostcardGenerator().CreateDocument(Preferences.Current.Layouts))
+            {
+                Assert.True(card.Open());
+                card.Location = location;
+                Assert.True(card.ToFile(DocumentCompression.None, null));
+            }
+            // Unfinished uploads would be offered in a modal dialog at start-up.
+            string[] uploads = Preferences.Current.WebUploads;
+            Preferences.Current.WebUploads = null;
+            try
+            {
+                using (MainWindow window = NewMainWindow(new[] { location }))
+                {
+                    DocumentController controller = (DocumentController)window.SelectedController;
+                    Assert.Equal(location, controller.Document.Location);
+                    Assert.Equal(DocumentStyle.Postcard, controller.Document.Style);
+                    Assert.NotNull(controller.DocumentEditorWidget.Parent);
+                    controller.Document = null;
+                    // A first launch also opens the help.
+                    Form help = Field<Form>(window.GetController(typeof(HelpController)), "dialog");
+                    if (help != null)
+                        help.Dispose();
+                }
+            }
+            finally
+            {
+                Preferences.Current.WebUploads = uploads;
+                File.Delete(location);
             }
         }
     }
