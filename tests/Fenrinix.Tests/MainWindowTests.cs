@@ -86,6 +86,12 @@ namespace Fenrinix.Tests
             target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
         }
 
+        // A start page link, as the browser reports it before it goes there.
+        static void Navigate(DocumentController controller, string url)
+        {
+            Call(controller.WebBrowserWidget, "OnWebBrowserNavigating", null, new WebBrowserNavigatingEventArgs(new Uri(url), null));
+        }
+
         static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
@@ -196,13 +202,6 @@ namespace Fenrinix.Tests
             }
         }
 
-        // A start page link, as the browser reports it before it goes there.
-        static void Navigate(DocumentController controller, string url)
-        {
-            typeof(WebBrowserWidget).GetMethod("OnWebBrowserNavigating", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(controller.WebBrowserWidget, new object[] { null, new WebBrowserNavigatingEventArgs(new Uri(url), null) });
-        }
-
         [Fact]
         public void StartPagePostcardAndPosterShowTheirOwnFormat()
         {
@@ -218,6 +217,7 @@ namespace Fenrinix.Tests
                 Assert.Equal(Paper.A4, controller.Document.Paper);
                 PosterDetailsView poster = Assert.IsType<PosterDetailsView>(controller.DocumentActionsWidget.Controls["Details"]);
                 Assert.Equal(Paper.A4, poster.PaperFormatComboBox.SelectedValue);
+                controller.Document = null;
             }
         }
 
@@ -410,17 +410,7 @@ namespace Fenrinix.Tests
                     sizes.SelectedIndex = 2;
                     paper = (Paper)sizes.SelectedDataItem;
                 });
-                try
-                {
-                    Call(controller.WebBrowserWidget, "OnWebBrowserNavigating", null,
-                        new WebBrowserNavigatingEventArgs(new Uri("http://open/posterhq/kapa"), null));
-                }
-                finally
-                {
-                    // The dialog leaves its kind on the shared generator, which the Actions
-                    // column's poster would take on.
-                    PosterGenerator.Blank.Style = DocumentStyle.Poster;
-                }
+                Navigate(controller, "http://open/posterhq/kapa");
 
                 Assert.Equal(DocumentStyle.PosterKapa10, controller.Document.Style);
                 Assert.True(paper.IsPortrait);
@@ -442,8 +432,7 @@ namespace Fenrinix.Tests
                 int count = order.Count;
                 try
                 {
-                    Call(controller.WebBrowserWidget, "OnWebBrowserNavigating", null,
-                        new WebBrowserNavigatingEventArgs(new Uri("http://open/card/10"), null));
+                    Navigate(controller, "http://open/card/10");
                     Assert.Equal(count + 1, order.Count);
                     Assert.Equal("GC10", order.Last().BaseID);
                     Assert.Same(window.GetController(typeof(OrderController)), window.SelectedController);
