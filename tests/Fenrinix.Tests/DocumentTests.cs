@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Fenrinix.Core;
 using Fenrinix.Core.Generators;
 using Xunit;
@@ -99,6 +100,31 @@ namespace Fenrinix.Tests
                 document.Dispose();
                 copy.Dispose();
             }
+        }
+
+        [Fact]
+        public void PhotobookPutsEveryPhotoOnARegularPageOnceInEveryStyleAndCover()
+        {
+            foreach (PhotobookLayoutStyle layout in new[] { PhotobookLayoutStyle.Few, PhotobookLayoutStyle.Normal, PhotobookLayoutStyle.Many, PhotobookLayoutStyle.Basic })
+                foreach (DocumentCover cover in new[] { DocumentCover.Photo, DocumentCover.Laminated, DocumentCover.Kapa })
+                    foreach (int count in new[] { 1, 5, 30, 41 })
+                    {
+                        PhotobookGenerator generator = new PhotobookGenerator { Layout = layout, Cover = cover };
+                        for (int i = 0; i < count; i++)
+                            generator.Images.Add(Path.Combine(folder, i + ".jpg"));
+                        Document book = generator.CreateDocument(Preferences.Current.Layouts);
+                        int pages = generator.PageCount;
+
+                        // A hard cover's front copy is the first regular page.
+                        List<string> placed = new List<string>();
+                        for (int i = cover == DocumentCover.Kapa ? 1 : 0; i < book.Pages.Count; i++)
+                            placed.AddRange(book.Pages[i].Images ?? new string[0]);
+                        string book_case = layout + " " + cover + " " + count;
+                        placed.Sort();
+                        generator.Images.Sort();
+                        Assert.True(generator.Images.SequenceEqual(placed), book_case);
+                        Assert.Equal(0, (book.Pages.Count - pages) % 2);
+                    }
         }
 
         [Fact]

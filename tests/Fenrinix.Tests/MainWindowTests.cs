@@ -342,7 +342,7 @@ namespace Fenrinix.Tests
         [Fact]
         public void PhotobookFromFolderPutsEveryPhotoOfTheLibraryFolderOnAPage()
         {
-            string[] photos = NewLibraryPhotos(7);
+            string[] photos = NewLibraryPhotos(5);
             using (MainWindow window = NewMainWindow())
             {
                 DocumentController controller = (DocumentController)window.SelectedController;

@@ -334,7 +334,7 @@ namespace Fenrinix.Core.Generators
                 break;
 
                 // A hard cover's front is also copied in as the first regular page. count drops by
-                // one so the total stays at PageCount.
+                // one so the total stays at PageCount, unless Basic adds a spread below.
                 case DocumentCoverType.Hard:
                 {
                     Page front = CreateXPage(layouts, PageStyle.FrontCover);
@@ -391,17 +391,24 @@ namespace Fenrinix.Core.Generators
                     max = range.Height;
                 }
 
-                // Non-Basic styles round down and look layouts up by exact image count. Basic
-                // rounds up and has no layouts, so each of its pages falls back to CreatePage.
+                // Non-Basic styles round down, but take no fewer pages than max fills and no more
+                // than count, and look layouts up by exact image count. Basic rounds up and has no
+                // layouts, so each of its pages falls back to CreatePage.
                 if (Layout != PhotobookLayoutStyle.Basic)
                 {
-                    images_per_page = new int[Images.Count/separation];
+                    images_per_page = new int[Math.Min(count, Math.Max(Images.Count/separation, (int)Math.Ceiling((double)Images.Count/(double)max)))];
 
                     layout_list = layouts.FindMatches(Paper, PageStyle.Regular, min, max, UseOnlyUniversalLayouts);
                 }
                 else
                 {
                     images_per_page = new int[(int)Math.Ceiling((double)Images.Count/(double)separation)];
+
+                    // The book grows by a spread while its pages are fewer than Basic's.
+                    while (count < images_per_page.Length)
+                    {
+                        count += 2;
+                    }
 
                     layout_list = new Dictionary<int, System.Collections.Generic.List<Layout>>();
                 }
