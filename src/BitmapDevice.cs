@@ -249,12 +249,13 @@ namespace Fenrinix
             GraphicsState gs = null;
             // With ExludeInnerEdge set on a numbered page, the border is clipped so one vertical
             // side is cut. For even indexes the clip ends 2 units short of the page's right side,
-            // which removes the right border line. For odd indexes it starts at the page's left
-            // edge. The clip reaches 2 units above and below, so the top and bottom lines survive.
+            // which removes the right border line. For odd indexes it starts 2 units inside the
+            // page's left side, which removes the left border line. The clip reaches 2 units above
+            // and below, so the top and bottom lines survive.
             if ((Flags & DeviceFlags.ExludeInnerEdge) != 0 && Index != -1)
             {
                 gs = graphics.Save();
-                graphics.IntersectClip(new RectangleF(pageBounds.X + ((Index % 2) == 1 ? 0 : -4), pageBounds.Y - 2,
+                graphics.IntersectClip(new RectangleF(pageBounds.X + ((Index % 2) == 1 ? 2 : -4), pageBounds.Y - 2,
                                                       pageBounds.Width + 2, pageBounds.Height + 4));
             }
             // The rectangle is rounded to whole units and inset by 1 so the stroke lies within
