@@ -349,7 +349,7 @@ namespace Fenrinix.Core
             }
             if (viewStyle != EffectViewStyle.Normal)
             {
-                writer.WriteAttributeString("viewStyle", viewStyle.ToString());
+                writer.WriteAttributeString("viewStyle", "corner");
             }
             // cid is left out when it is empty as well as when it is null, while id and kind are
             // written whenever they are non-null.
