@@ -389,14 +389,6 @@ class WebHandler(BaseHTTPRequestHandler):
 class FtpHandler(FTPHandler):
     banner = 'Fenrinix stand-in FTP server ready.'
 
-    def respond(self, resp, logfun=logging.debug):
-        # The client reads only the last of two replies that arrive together: the end of a
-        # transfer (226) waits until it has read the reply to RETR or NLST.
-        if resp.startswith('226'):
-            self.ioloop.call_later(0.2, lambda: self.connected and FTPHandler.respond(self, resp, logfun))
-        else:
-            FTPHandler.respond(self, resp, logfun)
-
     def ftp_NLST(self, path):
         # The client lists with "NLST *", answered as a shell's "ls *": a folder by its files
         # ("Frames/Blank.png"), the form the resource browsers read.

@@ -16,6 +16,7 @@ namespace Fenrinix.Core.Net
         protected Socket connection;
         protected string connectionPath;
         protected string connectionReply;
+        private string pendingReply;
         protected ConnectionTypes connectionType;
 
         #region Creator & Destructor
@@ -27,6 +28,7 @@ namespace Fenrinix.Core.Net
             connection = null;
             connectionPath = "";
             connectionReply = "";
+            pendingReply = "";
             connectionType = ConnectionTypes.Passive;
         }
 
@@ -56,7 +58,7 @@ namespace Fenrinix.Core.Net
 
             try
             {
-                IPEndPoint endPoint = new IPEndPoint(Dns.GetHostEntry(Info.Host).AddressList[0], Info.Port);
+                IPEndPoint endPoint = new IPEndPoint(Array.Find(Dns.GetHostEntry(Info.Host).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork), Info.Port);
                 connection = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 connection.SendTimeout = 60000;
                 try { connection.Connect(endPoint); }
@@ -105,7 +107,9 @@ namespace Fenrinix.Core.Net
                         break;
                 }
 
-                SelectDirectory(connectionPath);
+                string path = connectionPath;
+                connectionPath = "";
+                SelectDirectory(path);
 
                 return true;
             }
@@ -238,8 +242,8 @@ namespace Fenrinix.Core.Net
                 {
                     SendBinaryModeCommand();
 
-                    FileStream localStream;
-                    Socket dataStream;
+                    FileStream localStream = null;
+                    Socket dataStream = null;
 
                     long offset;
                     int n;
@@ -252,54 +256,62 @@ namespace Fenrinix.Core.Net
                         File.Create(localFile).Close();
                     }
 
-                    dataStream = GetDataConnection();
-                    localStream = new FileStream(localFile, FileMode.Open);
-
-                    if (resume)
+                    try
                     {
-                        offset = localStream.Length;
+                        dataStream = GetDataConnection();
+                        localStream = new FileStream(localFile, resume ? FileMode.Open : FileMode.Truncate);
 
-                        if (offset > 0)
+                        if (resume)
                         {
-                            if (SendCommand("REST " + offset) != 350)
-                                ThrowIOException();
+                            offset = localStream.Length;
 
-                            localStream.Seek(offset, SeekOrigin.Begin);
+                            if (offset > 0)
+                            {
+                                if (SendCommand("REST " + offset) != 350)
+                                    ThrowIOException();
+
+                                localStream.Seek(offset, SeekOrigin.Begin);
+                            }
                         }
+                        else offset = 0;
+
+                        switch (SendCommand("RETR " + remoteFile))
+                        {
+                            case 125: break;
+                            case 150: break;
+                            default:
+                                ThrowIOException();
+                                break;
+                        }
+
+                        do
+                        {
+                            n = dataStream.Receive(buffer, buffer.Length, SocketFlags.None);
+                            localStream.Write(buffer, 0, n);
+                        } while (n > 0);
+
+                        localStream.Close();
+
+                        if (dataStream.Connected) dataStream.Close();
+
+                        switch (ReadReply())
+                        {
+                            case 226:
+                                break;
+                            case 250:
+                                break;
+                            default:
+                                ThrowIOException();
+                                break;
+                        }
+
+                        return true;
                     }
-                    else offset = 0;
-
-                    switch (SendCommand("RETR " + remoteFile))
+                    finally
                     {
-                        case 125: break;
-                        case 150: break;
-                        default:
-                            ThrowIOException();
-                            break;
+                        if (localStream != null) localStream.Close();
+                        if (dataStream != null) dataStream.Close();
                     }
-
-                    do
-                    {
-                        n = dataStream.Receive(buffer, buffer.Length, SocketFlags.None);
-                        localStream.Write(buffer, 0, n);
-                    } while (n > 0);
-
-                    localStream.Close();
-
-                    if (dataStream.Connected) dataStream.Close();
-
-                    switch (ReadReply())
-                    {
-                        case 226:
-                            break;
-                        case 250:
-                            break;
-                        default:
-                            ThrowIOException();
-                            break;
-                    }
-
-                    return true;
                 }
             }
             catch (Exception exception)
@@ -342,6 +354,8 @@ namespace Fenrinix.Core.Net
                             offset = 0;
                         }
                     }
+                    else
+                        SendBinaryModeCommand();
 
                     if (offset > 0 && SendCommand("REST " + offset) != 350)
                         ThrowIOException();
@@ -466,18 +480,20 @@ namespace Fenrinix.Core.Net
             Encoding encoding = Encoding.ASCII;
             char[] delim = { '\n' };
 
+            pendingReply += result;
+
             do
             {
-                int read = buffer.Length;
-
-                while (read >= buffer.Length)
+                while (pendingReply.IndexOf('\n') < 0)
                 {
-                    read = connection.Receive(buffer, buffer.Length, SocketFlags.None);
-                    result += encoding.GetString(buffer, 0, read);
+                    int read = connection.Receive(buffer, buffer.Length, SocketFlags.None);
+                    if (read == 0) throw new IOException("Connection closed by the server");
+                    pendingReply += encoding.GetString(buffer, 0, read);
                 }
 
-                string[] lines = result.Split(delim);
-                result = lines[lines.Length > 2 ? lines.Length - 2 : 0];
+                string[] lines = pendingReply.Split(delim, 2);
+                pendingReply = lines[1];
+                result = lines[0];
             } while (!result.Substring(3, 1).Equals(" "));
 
             return result;
@@ -541,7 +557,7 @@ namespace Fenrinix.Core.Net
 
             try
             {
-                IPEndPoint dataEP = new IPEndPoint(Dns.GetHostEntry(String.Concat(values[0], ".", values[1], ".", values[2], ".", values[3])).AddressList[0], (values[4] << 8) + values[5]);
+                IPEndPoint dataEP = new IPEndPoint(IPAddress.Parse(String.Concat(values[0], ".", values[1], ".", values[2], ".", values[3])), (values[4] << 8) + values[5]);
                 dataStream.Connect(dataEP);
             }
             catch (Exception)
@@ -560,6 +576,7 @@ namespace Fenrinix.Core.Net
                 catch (Exception) { }
                 connection.Close();
                 connection = null;
+                pendingReply = "";
             }
         }
 
