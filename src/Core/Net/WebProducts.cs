@@ -545,7 +545,7 @@ namespace Fenrinix.Core.Net
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Count ^ Places.Count;
         }
 
 
@@ -569,10 +569,27 @@ namespace Fenrinix.Core.Net
             if (!string.Equals(Currency, products.Currency))
                 return false;
 
-            if (!object.Equals(Places, products.Places))
+            if (Places.Count != products.Places.Count)
                 return false;
 
-            return base.Equals(products);
+            for (int i = 0; i < Places.Count; i++)
+            {
+                if (!object.Equals(Places[i], products.Places[i]))
+                    return false;
+            }
+
+            if (Count != products.Count)
+                return false;
+
+            foreach (KeyValuePair<string, WebProduct> pair in this)
+            {
+                WebProduct other;
+
+                if (!products.TryGetValue(pair.Key, out other) || !object.Equals(pair.Value, other))
+                    return false;
+            }
+
+            return true;
         }
 
 
