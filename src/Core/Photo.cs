@@ -425,7 +425,7 @@ namespace Fenrinix.Core
 			{
 				foreach (KeyValuePair<PhotoBox, Representation> p in Representations) { p.Value.Dispose(); }
 				Representations.Clear();
-				if (hotCache != null) { hotCache.Guard--; hotCache.Dispose(); }
+				if (hotCache != null) { hotCache.Guard--; hotCache.Dispose(); hotCache = new Representation(); hotCache.Guard++; }
 			}
 		}
 		public void Clear(IPhotoClient client)
