@@ -34,8 +34,10 @@ namespace Fenrinix.Core.Utils
         {
             // 0.5522847498 is the usual cubic-Bezier factor for a quarter circle. It is applied to
             // the radius clamped to half the side, so rx 10 on a width of 30 gives ax ≈ 5.52.
-            float ax= (float)(Geometry.Clamp(rx, 0, r.Width* 0.5f)* 0.5522847498);
-            float ay= (float)(Geometry.Clamp(ry, 0, r.Height* 0.5f)* 0.5522847498);
+            rx= Geometry.Clamp(rx, 0, r.Width* 0.5f);
+            ry= Geometry.Clamp(ry, 0, r.Height* 0.5f);
+            float ax= (float)(rx* 0.5522847498);
+            float ay= (float)(ry* 0.5522847498);
             
             GraphicsPath gp= null;
             
@@ -175,7 +177,7 @@ namespace Fenrinix.Core.Utils
                         a+= 1;
                     
                     // Close figure?
-                    if((type& PathPointType.CloseSubpath)!= 0)
+                    if((((PathPointType) types[a- 1])& PathPointType.CloseSubpath)!= 0)
                         builder.Append('Z');
                 }
             }
