@@ -280,7 +280,11 @@ namespace Fenrinix.Core.Utils
             Events= new Dictionary<DateEvaluator, CalendarEvent>();
             
             foreach(KeyValuePair<DateEvaluator, CalendarEvent> pair in template.Events)
-                Events[pair.Key]= new CalendarEvent(pair.Value);
+            {
+                CalendarEvent copy= new CalendarEvent(pair.Value);
+                Events[pair.Key]= copy;
+                copy.Calendar= this;
+            }
         }
         
         public CalendarEvent Find(int year, int month, int day)
