@@ -398,7 +398,7 @@ public class CalendarStyle {
   }
 
   /// <summary>
-  /// No padding or base color attribute is written, so Parse of this output gives padding 3.
+  /// No base color attribute is written; padding is written so Parse restores it.
   /// </summary>
   public void ToXml(XmlWriter writer) {
     writer.WriteStartElement("style");
@@ -412,6 +412,7 @@ public class CalendarStyle {
     writer.WriteAttributeString("font-size-events", EventFont.IntSize.ToString());
     writer.WriteAttributeString("font-size-title", TitleFont.IntSize.ToString());
     writer.WriteAttributeString("font-size-mini-cal", MiniCalFont.IntSize.ToString());
+    writer.WriteAttributeString("padding", Padding.ToString());
     if (!String.IsNullOrEmpty(FontFamily)) writer.WriteAttributeString("font-family", FontFamily);
 
     writer.WriteAttributeString("numbers", Numbers.ToString());
