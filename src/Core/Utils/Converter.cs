@@ -369,7 +369,7 @@ namespace Fenrinix.Core.Utils
 			byte b2 = bytes[offset + 2];
 			byte b3 = bytes[offset + 1];
 			byte b4 = bytes[offset];
-			return Convert.ToUInt32(b1 * 256 * 256 * 256 + b2 * 256 * 256 + b3 * 256 + b4);
+			return Convert.ToUInt32(b1 * 256u * 256u * 256u + b2 * 256u * 256u + b3 * 256u + b4);
 		}
 
 
