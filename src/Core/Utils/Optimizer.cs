@@ -93,6 +93,7 @@ namespace Fenrinix.Core.Utils
             if (item == null)
             {
               item = new Bucket(pbox);
+              list.Add(item);
             }
             item.Items.Add(field);
           }
