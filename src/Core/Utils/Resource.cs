@@ -88,7 +88,7 @@ namespace Fenrinix.Core.Utils
                 try
                 {
                     String directory = Path.GetDirectoryName(location);
-                    if (!Directory.Exists(directory))
+                    if (!String.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                     {
                         // Missing parent folders are created so a first save into a new folder
                         // succeeds.
