@@ -74,6 +74,9 @@ namespace Fenrinix.Core.Utils {
                             task.Complete();
                         }
                     }
+                    else {
+                        task.Complete();
+                    }
                 }
                 else {
                     // A task whose Run returns false goes back to the queue to be tried again.
