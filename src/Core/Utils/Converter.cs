@@ -165,7 +165,7 @@ namespace Fenrinix.Core.Utils
 		public static float ToFloat(string str)
 		{
 			float flt;
-			if (!float.TryParse(str, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out flt)) flt = 0F;
+			if (!float.TryParse(str, NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out flt)) flt = 0F;
 			return flt;
 		}
 
@@ -173,7 +173,7 @@ namespace Fenrinix.Core.Utils
 		public static float ToFloat(string str, float fl)
 		{
 			float temp;
-			if(float.TryParse(str, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out temp)) fl = temp;
+			if(float.TryParse(str, NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out temp)) fl = temp;
 			return fl;
 		}
 
@@ -204,8 +204,8 @@ namespace Fenrinix.Core.Utils
 				string[] parts = str.Split(new char[] {','});
 				float xCoord, yCoord;
 				if(parts.Length == 2 &&
-					float.TryParse(parts[0], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out xCoord) &&
-					float.TryParse(parts[1], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out yCoord)) return new PointF(xCoord, yCoord);
+					float.TryParse(parts[0], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out xCoord) &&
+					float.TryParse(parts[1], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out yCoord)) return new PointF(xCoord, yCoord);
 			}
 			return pointF;
 		}
@@ -223,10 +223,10 @@ namespace Fenrinix.Core.Utils
 				string[] parts = str.Split(new char[] {','});
 				float x, y, width, height;
 				if(parts.Length == 4 &&
-					float.TryParse(parts[0], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out x) &&
-					float.TryParse(parts[1], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out y) &&
-					float.TryParse(parts[2], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out width) &&
-					float.TryParse(parts[3], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out height)) return new RectangleF(x, y, width, height);
+					float.TryParse(parts[0], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out x) &&
+					float.TryParse(parts[1], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out y) &&
+					float.TryParse(parts[2], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out width) &&
+					float.TryParse(parts[3], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out height)) return new RectangleF(x, y, width, height);
 			}
 			return rectangleF;
 		}

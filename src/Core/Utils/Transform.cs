@@ -44,12 +44,12 @@ namespace Fenrinix.Core.Utils
             if (elements.Length == 6)
             {
                 float a, b, c, d, x, y;
-                if (float.TryParse(elements[0], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out a) &&
-                    float.TryParse(elements[1], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out b) &&
-                    float.TryParse(elements[2], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out c) &&
-                    float.TryParse(elements[3], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out d) &&
-                    float.TryParse(elements[4], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out x) &&
-                    float.TryParse(elements[5], NumberStyles.Number, NumberFormatInfo.InvariantInfo, out y))
+                if (float.TryParse(elements[0], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out a) &&
+                    float.TryParse(elements[1], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out b) &&
+                    float.TryParse(elements[2], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out c) &&
+                    float.TryParse(elements[3], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out d) &&
+                    float.TryParse(elements[4], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out x) &&
+                    float.TryParse(elements[5], NumberStyles.Number | NumberStyles.AllowExponent, NumberFormatInfo.InvariantInfo, out y))
                 {
                     transform = new Transform(a, b, c, d, x, y);
                     return true;
