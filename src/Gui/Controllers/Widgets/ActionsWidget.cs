@@ -261,7 +261,11 @@ namespace Fenrinix.Gui.Controllers.Widgets {
                         break;
                 }
             }
-            catch(Exception) {
+            catch(Exception ex) {
+                if(e.ClickedItem.Tag != null) {
+                    AlertDialog.Show(ex.Message, Text,
+                            MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                }
             }
         }
 
