@@ -247,6 +247,13 @@ namespace Fenrinix.Gui.Controllers.Widgets
             base.OnParentChanged(e);
         }
 
+        protected override void Dispose(bool disposing) {
+            if(disposing) {
+                Preferences.Current.Saving -= OnPreferencesSaving;
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Writes the same keys that the constructor and OnResumeRedraw read back.
         /// </summary>

@@ -207,6 +207,13 @@ namespace Fenrinix.Gui.Controllers.Widgets
             }
         }
 
+        protected override void Dispose(bool disposing) {
+            if(disposing) {
+                Preferences.Current.Saving -= OnPreferencesSaving;
+            }
+            base.Dispose(disposing);
+        }
+
         protected void OnPreferencesSaving(Preferences preferences) {
             preferences[Keys.Splitter] = splitter.SplitPosition.ToString();
             preferences[Keys.PhotoSize] = slider.Value.ToString();
