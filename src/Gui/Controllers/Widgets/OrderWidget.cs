@@ -1474,6 +1474,7 @@ namespace Fenrinix.Gui.Controllers.Widgets
                                 System.IO.File.Copy(tempFileName, state.FileName, true);
                             }
                             catch (Exception x) {
+                                exception = x.Message;
                                 Log.Error(x);
                             }
                         }
