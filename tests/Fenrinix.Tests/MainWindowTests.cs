@@ -395,6 +395,43 @@ namespace Fenrinix.Tests
         }
 
         [Fact]
+        public void OrderSavedToTheHardDriveIsWrittenOrReportedAsFailed()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                OrderWidget basket = ((OrderController)window.GetController(typeof(OrderController))).OrderWidget;
+                Document document = new PostcardGenerator().CreateDocument(Preferences.Current.Layouts);
+                Assert.True(document.Open());
+                document.Location = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ord");
+                Assert.True(document.ToFile(DocumentCompression.None, null));
+                Order order = new Order();
+                order.Drop(document);
+                string saved = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".orz");
+                // The save step of the basket's order button, with the file the user named.
+                Func<string, DialogResult> save = file =>
+                {
+                    ProgressHandler handler = (ProgressHandler)Delegate.CreateDelegate(typeof(ProgressHandler), basket,
+                        typeof(OrderWidget).GetMethod("OnOrderSaveInProgress", BindingFlags.NonPublic | BindingFlags.Instance));
+                    object state = Activator.CreateInstance(typeof(OrderWidget).GetNestedType("State", BindingFlags.NonPublic), order, file);
+                    using (ProgressDialog dialog = ProgressDialog.CreateIndefinite(handler))
+                        return dialog.Run(state);
+                };
+                try
+                {
+                    Assert.Equal(DialogResult.OK, save(saved));
+                    Assert.True(new FileInfo(saved).Length > 0);
+                    // A folder that isn't there: the basket must keep the order and say so.
+                    Assert.Equal(DialogResult.Abort, save(Path.Combine(saved + ".missing", "order.orz")));
+                }
+                finally
+                {
+                    File.Delete(saved);
+                    File.Delete(document.Location);
+                }
+            }
+        }
+
+        [Fact]
         public void LargePosterLinkMakesTheChosenKindOnItsPaper()
         {
             using (MainWindow window = NewMainWindow())

@@ -183,7 +183,7 @@ namespace Fenrinix.Gui.Dialogs
         /// </value>
         public bool IsCancelled
         {
-            // Only OnAbortButtonClicked sets Abort; completion of the worker sets OK.
+            // OnAbortButtonClicked, or a handler that fails, sets Abort; completion of the worker sets OK, or Cancel if the handler threw.
             get { return (DialogResult == DialogResult.Abort); }
         }
 
@@ -322,7 +322,7 @@ namespace Fenrinix.Gui.Dialogs
         /// user or the completation of the handler.
         /// </summary>
         /// <returns>
-        /// DialogResult.Abort, if the user cancelled the progress, otherwise DialogResult.OK
+        /// DialogResult.Abort, if the user cancelled the progress, DialogResult.Cancel if the handler threw, otherwise DialogResult.OK
         /// </returns>
         public DialogResult Run()
         {
@@ -335,7 +335,7 @@ namespace Fenrinix.Gui.Dialogs
         /// </summary>
         /// <param name="contextInfo">The context information provided to the <see cref="ProgressHandler"/>.</param>
         /// <returns>
-        /// DialogResult.Abort, if the user cancelled the progress, otherwise DialogResult.OK
+        /// DialogResult.Abort, if the user cancelled the progress, DialogResult.Cancel if the handler threw, otherwise DialogResult.OK
         /// </returns>
         public DialogResult Run(object contextInfo)
         {
@@ -384,10 +384,14 @@ namespace Fenrinix.Gui.Dialogs
 
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // OK is assigned after Close so that it, not whatever Close leaves behind, is the
-            // value ShowDialog returns.
+            // OK, Cancel when the handler threw, or the Abort that the handler set is assigned
+            // after Close so that it, not whatever Close leaves behind, is the value ShowDialog
+            // returns.
+            if (e.Error != null)
+                Core.Utils.Log.Warning(e.Error);
+            DialogResult result = e.Error != null ? DialogResult.Cancel : DialogResult == DialogResult.Abort ? DialogResult.Abort : DialogResult.OK;
             Close();
-            DialogResult = DialogResult.OK;
+            DialogResult = result;
         }
     }
 }
