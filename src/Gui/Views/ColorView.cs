@@ -38,6 +38,7 @@ namespace Fenrinix.Gui.Views {
                 ShowInTaskbar = false;
                 
                 CenterToScreen();
+                StartPosition = FormStartPosition.Manual;
                 Location = new Point(x, y);
                 
                 BuildPalette();
