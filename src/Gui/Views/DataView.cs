@@ -299,10 +299,10 @@ namespace Fenrinix.Gui.Views {
 
         public object SelectedDataItem {
             get {
-                if(!allowSelection || selectedIndex < 0 || dataSource == null) {
+                if(!allowSelection || SelectedIndex < 0 || dataSource == null) {
                     return null;
                 }
-                return dataSource.GetDataItem(selectedIndex);
+                return dataSource.GetDataItem(SelectedIndex);
             }
             set {
                 if(value == null) {
@@ -517,6 +517,7 @@ namespace Fenrinix.Gui.Views {
             // kept. Tile mode has to recount rows and tooltips.
             if(displayMode == DisplayModes.List) {
                 ContentSize = new Size(ContentSize.Width, ContentHeight);
+                CalculateIndexes();
             }
             else {
                 CalculateLayout(true);
@@ -826,7 +827,7 @@ namespace Fenrinix.Gui.Views {
                     }
                     // In list mode Up on the first row wraps to the last, and Down on the last
                     // wraps to the first.
-                    if(newIndex < 0) {
+                    if(newIndex < 0 && newIndex != selectedIndex) {
                         newIndex = itemCount - 1;
                     }
                     else if(newIndex >= itemCount) {
