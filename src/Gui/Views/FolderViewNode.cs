@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 
 namespace Fenrinix.Gui.Views
@@ -182,13 +183,13 @@ namespace Fenrinix.Gui.Views
 		{
 			bool matchesRoot = false;
 
-			if(this.location.Equals(location))
+			if(string.Equals(this.location, location))
 			{
 				return(this);
 			}
 
 			// Special nodes are searched even when the path does not start with their location.
-			if((matchesRoot = location.StartsWith(this.location)) || this.IsSpecial)
+			if((matchesRoot = this.MatchesLocationPrefix(location)) || this.IsSpecial)
 			{
 				FolderViewNode result = null;
 
@@ -208,6 +209,25 @@ namespace Fenrinix.Gui.Views
 			}
 
 			return(null);
+		}
+
+		private bool MatchesLocationPrefix(string location)
+		{
+			if((this.location == null) || !location.StartsWith(this.location))
+			{
+				return(false);
+			}
+
+			if((this.location.Length == 0) || (location.Length <= this.location.Length))
+			{
+				return(true);
+			}
+
+			char last = this.location[this.location.Length - 1];
+			char next = location[this.location.Length];
+
+			return((last == Path.DirectorySeparatorChar) || (last == Path.AltDirectorySeparatorChar) ||
+				(next == Path.DirectorySeparatorChar) || (next == Path.AltDirectorySeparatorChar));
 		}
 
 		private void ReadState(Dictionary<string, object> state)
