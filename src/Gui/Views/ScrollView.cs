@@ -395,7 +395,7 @@ namespace Fenrinix.Gui.Views
                                 this.autoScrollDelta.X = l.X - (r.X + r.Width);
                             }
                         }
-                        else if (r.X > 0)
+                        else if (l.X < r.X && r.X > 0)
                         {
                             // update our delta:
                             this.autoScrollDelta.X = l.X - r.X;
@@ -410,7 +410,7 @@ namespace Fenrinix.Gui.Views
                                 this.autoScrollDelta.Y =  l.Y - (r.Y + r.Height);
                             }
                         }
-                        else if (r.Y > 0)
+                        else if (l.Y < r.Y && r.Y > 0)
                         {
                             // update our delta:
                             this.autoScrollDelta.Y =  l.Y - r.Y;
@@ -1132,7 +1132,7 @@ namespace Fenrinix.Gui.Views
                 }
 
                 // check if we need to display the vertical scrollbar:
-                if (SetVerticalScroller(s.Height > r.Height))
+                if (SetVerticalScroller(s.Height > r.Height - (this.horizontalScroller != null ? horizontalSize : 0)))
                 {
                     // check if the unaccounted horizontal scrollbar should be on:
                     SetHorizontalScroller(s.Width > r.Width - verticalSize);
