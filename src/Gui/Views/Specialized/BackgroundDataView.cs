@@ -305,12 +305,13 @@ namespace Fenrinix.Gui.Views.Specialized {
             // This only acts when the wanted state differs from whether a combo box is installed.
             // In that case it either builds a box or unhooks the existing one, and leaves control
             // null so the widget is removed.
-            if ((hasFilterBox && backgrounds != null) != (HorizontalWidget as System.Windows.Forms.ComboBox != null)) {
+            if ((hasFilterBox && backgrounds != null) != (FilterComboBox != null)) {
                 System.Windows.Forms.Control control = null;
-                System.Windows.Forms.ComboBox box = HorizontalWidget as System.Windows.Forms.ComboBox;
+                System.Windows.Forms.ComboBox box = FilterComboBox;
                 if (box == null) {
                     PopUpScaleSlider slider = sliderDataSource != null ? CreatePopUpScaleSlider(sliderDataSource) : null;
                     box = new System.Windows.Forms.ComboBox();
+                    int selected = -1;
                     // A snapshot of the filter keys. Combo indices are mapped through this array,
                     // and clearing it when the box is removed makes the box handlers do nothing.
                     filters = backgrounds.Filters;
@@ -322,13 +323,14 @@ namespace Fenrinix.Gui.Views.Specialized {
                         else
                             box.Items.Add(Localized.String["All.Filter"]);
                         if (Equals(backgrounds.Filter, filter))
-                            box.SelectedIndex = box.Items.Count - 1;
+                            selected = box.Items.Count - 1;
                     }
 
                     // Inserting the action at 1 shifts every named filter one place down, which is
                     // where the +1 offsets in the handlers come from. Insert(1) needs at least one
                     // filter entry already in the box.
                     box.Items.Insert(1,Localized.String["SearchFromWeb.Action"]);
+                    box.SelectedIndex = (selected > 0) ? selected + 1 : selected;
                     box.FlatStyle = FlatStyle.Popup;
                     box.DropDownStyle = ComboBoxStyle.DropDownList;
                     box.IntegralHeight = false;
@@ -405,7 +407,9 @@ namespace Fenrinix.Gui.Views.Specialized {
 
                         new BackgroundsBrowserDialog().Run();
                         InvalidateData();
-                        InvalidateFilterBox();
+                        // The box is built again, so folders the browser downloaded show in it.
+                        HasFilterBox = false;
+                        HasFilterBox = true;
                     } else {
                         // Box index 0 always means no filter and index 1 is the web action, so
                         // index k from 2 on maps to filters[k - 1]. This relies on filters[0]
@@ -419,6 +423,7 @@ namespace Fenrinix.Gui.Views.Specialized {
                 catch (Exception error) {
                     Core.Utils.Log.Error(error);
                 }
+                backgrounds.FilterChanged -= OnFilterChanged;
                 backgrounds.FilterChanged += OnFilterChanged;
             }
         }
