@@ -29,7 +29,7 @@ namespace Fenrinix.Gui.Views.Specialized.DocumentEditors {
             bounds = graphic.Bounds;
             pageBounds = GetPageRect(graphic.Page);
             firstPoint = Point.Round(knob.Location);
-            delta = Geometry.Sub(firstPoint, Point.Round(knob.Location));
+            delta = Geometry.Sub(Owner.UnconvertPoint(firstPoint), Owner.UnconvertPoint(location));
             lastPoint = ConvertPoint(Geometry.Add(Owner.UnconvertPoint(location), delta), warp);
             type = knob.Style;
             // The point at the opposite knob. It is written back after each step so that side
@@ -85,9 +85,10 @@ namespace Fenrinix.Gui.Views.Specialized.DocumentEditors {
                     bounds.Height = -bounds.Height;
                     graphic.FlipVertically = !graphic.FlipVertically;
                 }
-                if (!forceAspectRatio) {
-                    graphic.Bounds = temp;
+                if (forceAspectRatio) {
+                    temp.Size = Geometry.Fit(temp.Size, min, Geometry.Abs(bounds.Size));
                 }
+                graphic.Bounds = temp;
                 graphic[Knob.Flip(type)] = magnet;
                 EndUpdate();
             }
