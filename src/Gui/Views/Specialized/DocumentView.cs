@@ -3420,6 +3420,19 @@ namespace Fenrinix.Gui.Views.Specialized
 					    Graphic graphic = null;
 					    Page page = null;
 					    
+						// A day under the cursor of an editable calendar takes the ornament as
+						// its image, as highlighted while dragging.
+						graphic = (Control.ModifierKeys & (Keys.Shift | Keys.Control)) == 0 ? this.GetGraphic(point) : null;
+						if (CalendarField.TestEditable(graphic as CalendarField))
+						{
+							Int32 dayTag = ((CalendarField)graphic).GetFragmentTag(graphic.GetD2U(GetPageRect(graphic.Page)).Apply(point));
+							if (dayTag != 0)
+							{
+								((CalendarField)graphic).SetPhotoLocation(dayTag, data.Location, true);
+								return;
+							}
+						}
+						
 						Page dragPage = this.GetPage(point);
 						page = dragPage;
 	                	if (dragPage != null && Page.TestTransformable(page))
@@ -3878,11 +3891,11 @@ namespace Fenrinix.Gui.Views.Specialized
 			{
 			    ContextData data = this.GetContextMenuData(sender);
 			    
-			    if (data != null && data.Value is OrnamentData && this.pages.Length == 1 && Page.TestTransformable(this.pages[0]))
+			    if (data != null && data.Value is OrnamentData && Page.TestTransformable(this.SelectedPage))
 			    {
 					OrnamentField field = new OrnamentField();
 					OrnamentData ornament = (OrnamentData)data.Value;
-					Page page = this.pages[0];
+					Page page = this.SelectedPage;
 
 					field.Bounds = Geometry.AlignRectangle(page.Bounds, ContentAlignment.MiddleCenter, ornament.Size);
 					field.Location = ornament.Location;
@@ -4868,9 +4881,9 @@ namespace Fenrinix.Gui.Views.Specialized
 									this.copy.Delta = PointF.Empty;
 								
 								page.Graphics.Add(element);
+								Select(element);
 							}
 							
-							Select(element);
 						}
 		            }
 		        }
