@@ -87,6 +87,11 @@ namespace Fenrinix.Gui.Views.Specialized {
         if(this.effectList!=value)  {
           if(this.effectList!=null)  {
             this.effectList.FilterChanged-= new EventHandler(OnFilterChanged);
+            // Drop the box built from the old list's filters
+            bool shown= this.hasFilterBox;
+            this.hasFilterBox= false;
+            InvalidateFilterBox();
+            this.hasFilterBox= shown;
           }
           this.effectList= value;  
           if(this.effectList!=null)  {
@@ -206,7 +211,7 @@ namespace Fenrinix.Gui.Views.Specialized {
     protected void InvalidateFilterBox() {
       // Check for changes
       bool hasFilter= (this.hasFilterBox) && (this.effectList!=null);
-      ComboBox filterBox= this.HorizontalWidget as ComboBox;
+      ComboBox filterBox= this.FilterComboBox;
       // Acts only when whether a box is wanted differs from whether one is installed.
       if(hasFilter!=(filterBox!=null)) {
         // Create or delete 
