@@ -116,6 +116,7 @@ namespace Fenrinix.Gui.Views.Specialized {
         if(this.layoutList!=value)  {
           this.layoutList = value;
           InvalidateData();
+          InvalidateFilterBox();
         }
       }
     }
@@ -243,7 +244,7 @@ namespace Fenrinix.Gui.Views.Specialized {
     protected void InvalidateFilterBox() {
       // Check changes
       bool hasFilter= (hasFilterBox) && (this.layoutList!=null);
-      ComboBox filterBox= this.HorizontalWidget as ComboBox;
+      ComboBox filterBox= this.FilterComboBox;
       if(hasFilter!=(filterBox!=null)) {
         // Create or delete filters box
         Control widget = null;
