@@ -325,7 +325,7 @@ namespace Fenrinix.Gui.Views.Specialized {
         protected void InvalidateFilterBox() {
             // Items follow filters, with a null filter shown as "All".
             bool showFilterBox = hasFilterBox && ornaments != null;
-            ComboBox filterBox = HorizontalWidget as ComboBox;
+            ComboBox filterBox = FilterComboBox;
 
             if (showFilterBox != (filterBox != null)) {
                 Control control = null;
@@ -334,6 +334,7 @@ namespace Fenrinix.Gui.Views.Specialized {
                     PopUpScaleSlider zoomBox = sliderDataSource != null ? CreatePopUpScaleSlider(sliderDataSource) : null;
 
                     filterBox = new ComboBox();
+                    int selected = -1;
                     filters = ornaments.Filters;
                     foreach (string filter in filters) {
                         if (filter != null) {
@@ -345,13 +346,14 @@ namespace Fenrinix.Gui.Views.Specialized {
                             filterBox.Items.Add(Localized.String["All.Filter"]);
                         }
                         if (string.Equals(ornaments.Filter, filter)) {
-                            filterBox.SelectedIndex = filterBox.Items.Count - 1;
+                            selected = filterBox.Items.Count - 1;
                         }
                     }
 
                     // The search action becomes item 1, so filters[i] for i >= 1 sits at item i +
                     // 1. Filters {null, "A", "B"} give items {All, Search, A, B}.
                     filterBox.Items.Insert(1, Localized.String["SearchFromWeb.Action"]);
+                    filterBox.SelectedIndex = (selected > 0) ? selected + 1 : selected;
                     filterBox.FlatStyle = FlatStyle.Popup;
                     filterBox.DropDownStyle = ComboBoxStyle.DropDownList;
                     filterBox.IntegralHeight = false;
@@ -428,15 +430,19 @@ namespace Fenrinix.Gui.Views.Specialized {
                     // Picking the search action puts the combo back on the current filter, then
                     // opens the browser and reloads the list.
                     if (filterBox.SelectedIndex == 1) {
+                        filterBox.SelectedIndexChanged -= OnFilterBoxSelectedIndexChanged;
                         for (int i = 0; i < filters.Length; i++) {
                             if (string.Equals(filters[i], ornaments.Filter)) {
                                 filterBox.SelectedIndex = (i == 0) ? 0 : i + 1;
                                 break;
                             }
                         }
+                        filterBox.SelectedIndexChanged += OnFilterBoxSelectedIndexChanged;
                         new OrnamentsBrowserDialog().Run();
                         RefreshDataSource();
-                        InvalidateFilterBox();
+                        // The box is built again, so folders the browser downloaded show in it.
+                        HasFilterBox = false;
+                        HasFilterBox = true;
                     } else {
                         // Item 0 means no filter; item k maps to filters[k - 1]. With items {All,
                         // Search, A, B}, item 3 gives "B".
