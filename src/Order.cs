@@ -443,7 +443,7 @@ namespace Fenrinix
                                         if (string.Equals(Code.Currency, currency))
                                         {
                                             itemsTotal -= Code.Amount;
-                                            itemTotal = itemsTotal;
+                                            itemTotal -= Code.Amount;
                                             discountTotal -= Code.Amount;
                                         }
 

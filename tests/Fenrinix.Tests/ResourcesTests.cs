@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Fenrinix.Core;
 using Fenrinix.Core.Evaluators;
 using Fenrinix.Core.Generators;
+using Fenrinix.Core.Net;
 using Fenrinix.Core.Utils;
 using Fenrinix.Gui.Dialogs;
 using Xunit;
@@ -87,6 +88,12 @@ namespace Fenrinix.Tests
             Assert.Equal(-1047, total.Discount);
             Assert.Equal(690, total.ShippingCost);
             Assert.Equal(3 * 3490 - 1047 + 690, total.Price);
+
+            // A fixed amount off in the order's currency: the percentage leaves shipping out.
+            order.Code = new WebCode(1047, "EUR", "FIXED", WebCodeStatus.Valid);
+            total = order.GetTotal(Preferences.Current.Products);
+            Assert.Equal(-2094, total.Discount);
+            Assert.Equal(20, total.DiscountPercentage);
             order.Dispose();
         }
     }
