@@ -42,7 +42,7 @@ namespace Fenrinix.Win32
             try {
                 SHFILEOPSTRUCT fileop = new SHFILEOPSTRUCT();
                 fileop.wFunc = FO_DELETE;
-                fileop.pFrom = location;
+                fileop.pFrom = location + '\0';
                 fileop.fFlags = FOF_ALLOWUNDO;
                 // Off Windows there is no shell: the stand-in moves the item to the desktop's trash.
                 bool shell = Environment.OSVersion.Platform == PlatformID.Win32NT;

@@ -12,7 +12,7 @@ namespace Fenrinix.Win32
 	{
 		public static int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp)
 		{
-			string location = Path.GetFullPath(lpFileOp.pFrom).TrimEnd(Path.DirectorySeparatorChar);
+			string location = Path.GetFullPath(lpFileOp.pFrom.TrimEnd('\0')).TrimEnd(Path.DirectorySeparatorChar);
 			if (!File.Exists(location) && !Directory.Exists(location))
 				return 2;
 			string trash = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Trash");
