@@ -227,7 +227,7 @@ namespace Fenrinix.Core
             /// </summary>
             public bool Run()
             {
-                bool repeat= true;
+                bool done= true;
                 
                 try
                 {
@@ -242,14 +242,14 @@ namespace Fenrinix.Core
                     Log.Debug(err);
                     
                     if(result< 2)
-                        repeat= false;
+                        done= false;
                 }
                 catch(Exception err)
                 {
                     Log.Warning(err);
                 }
                 
-                return repeat;
+                return done;
             }
             
             public void Complete()
