@@ -140,25 +140,25 @@ namespace Fenrinix.Gui.Controllers.Widgets {
         /// own element; every other language uses "posterhq".
         /// </summary>
         protected void UpdateHomePage() {
-            string treeChart = "posterhq";
+            string posterBlockId = "posterhq";
 
             switch (Localized.Culture.TwoLetterISOLanguageName) {
                 case "et":
-                    treeChart = "posterhq_est";
+                    posterBlockId = "posterhq_est";
                     break;
 
                 case "ru":
-                    treeChart = "posterhq_rus";
+                    posterBlockId = "posterhq_rus";
                     break;
 
                 case "de":
-                    treeChart = "posterhq_ger";
+                    posterBlockId = "posterhq_ger";
                     break;
             }
 
-            System.Windows.Forms.HtmlElement treeChartDiv = this.view.Document.GetElementById(treeChart);
+            System.Windows.Forms.HtmlElement posterBlock = this.view.Document.GetElementById(posterBlockId);
 
-            treeChartDiv.Style = "display:''";
+            posterBlock.Style = "display:''";
         }
 
         protected override void Dispose(bool disposing) {
