@@ -56,50 +56,50 @@ namespace Fenrinix.Gui.Dialogs
     			    dialog.InfoText = Localized.String["LoadingBackgrounds.Info"];
                     // Reading the property is the whole step; the value is kept only for the null
                     // check and log line.
-                    Object delay = preferences.Backgrounds;
-                    if  (delay != null)
+                    Object loaded = preferences.Backgrounds;
+                    if  (loaded != null)
                         Log.Debug("Loaded backgrounds");
                 }
     			
     			if ((properties & Preferences.Properties.Effects) != 0) {
     			    dialog.InfoText = Localized.String["LoadingEffects.Info"];
-                    Object delay = preferences.Effects;
-                    if  (delay != null)
+                    Object loaded = preferences.Effects;
+                    if  (loaded != null)
                         Log.Debug("Loaded effects");
                 }
     			
     			if ((properties & Preferences.Properties.Fonts) != 0) {
     			    dialog.InfoText = Localized.String["LoadingFonts.Info"];
-                    Object delay = preferences.FontManager;
-                    if  (delay != null)
+                    Object loaded = preferences.FontManager;
+                    if  (loaded != null)
                         Log.Debug("Loaded fonts");
                 }
     			
     			if ((properties & Preferences.Properties.Layouts) != 0) {
     			    dialog.InfoText = Localized.String["LoadingLayouts.Info"];
-                    Object delay = preferences.Layouts;
-                    if  (delay != null)
+                    Object loaded = preferences.Layouts;
+                    if  (loaded != null)
                         Log.Debug("Loaded layouts");
                 }
     			
     			if ((properties & Preferences.Properties.Templates) != 0) {
     			    dialog.InfoText = Localized.String["LoadingTemplates.Info"];
-                    Object delay = preferences.Templates;
-                    if  (delay != null)
+                    Object loaded = preferences.Templates;
+                    if  (loaded != null)
                         Log.Debug("Loaded templates");
                 }
     			
     			if ((properties & Preferences.Properties.Order) != 0) {
     			    dialog.InfoText = Localized.String["LoadingOrder.Info"];
-                    Object delay = preferences.Order;
-                    if  (delay != null)
+                    Object loaded = preferences.Order;
+                    if  (loaded != null)
                         Log.Debug("Loaded order");
                 }
     			
     			if ((properties & Preferences.Properties.Products) != 0) {
     			    dialog.InfoText = Localized.String["LoadingProducts.Info"];
-                    Object delay = preferences.Products;
-                    if  (delay != null)
+                    Object loaded = preferences.Products;
+                    if  (loaded != null)
                         Log.Debug("Loaded products");
                 }
                 
