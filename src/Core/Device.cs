@@ -407,7 +407,7 @@ namespace Fenrinix.Core {
 		/// code locking the same collection cannot change the representations mid-draw.
 		/// </summary>
 		public virtual bool DrawPhoto(Photo photo, RectangleF bounds, PageSpreadStyle spread, IPhotoClient client) {
-			bool correspond = false;
+			bool drawn = false;
 
 			if (photo != null) {
 				lock (photo.Representations) {
@@ -430,7 +430,7 @@ namespace Fenrinix.Core {
 							}
 						}
 						DrawImage(image, bounds, rect);
-						correspond = true;
+						drawn = true;
 					} else if ((image = photo.GetThumbnail(client)) != null) {
 						if (spread == PageSpreadStyle.LeftToRight || spread == PageSpreadStyle.RightToLeft) {
 							rect = Geometry.AlignRectangle(new SizeF(bounds.Width * 2, bounds.Height), image.Size);
@@ -446,11 +446,11 @@ namespace Fenrinix.Core {
 							rect = Geometry.AlignRectangle(bounds.Size, image.Size);
 						}
 						DrawImage(image, bounds, rect);
-						correspond = true;
+						drawn = true;
 					}
 				}
 			}
-			return correspond;
+			return drawn;
 		}
 		public bool DrawPhoto(Photo photo, Effect effect, RectangleF bounds, PointF focus, float zoom, IPhotoClient client) {
 			return DrawPhoto(photo, effect, bounds, focus, zoom, client, true);
@@ -461,7 +461,7 @@ namespace Fenrinix.Core {
 		/// </summary>
 		public virtual bool DrawPhoto(Photo photo, Effect effect, RectangleF bounds, PointF focus, float zoom, IPhotoClient client, bool preserveAspectRatio) {
 			Device.SymbolType symbol = Device.SymbolType.Undefined;
-			bool correspond = false;
+			bool drawn = false;
 			string text = null;
 
 			if (photo != null) {
@@ -470,12 +470,12 @@ namespace Fenrinix.Core {
 					Image image;
 					if ((Flags & DeviceFlags.PaintThumbnails) == 0 && (image = photo.GetRepresentation(client, new PhotoBox(Size.Round(Geometry.Mul(bounds.Size, ScaleFactor)), focus, zoom))) != null) {
 						rect = new RectangleF(PointF.Empty, image.Size);
-						correspond = true;
+						drawn = true;
 					} else if ((image = photo.GetThumbnail(client)) != null) {
 						rect = Geometry.AlignRectangle(bounds.Size, image.Size, focus, zoom, new SizeF(1.0f, 1.0f));
-						correspond = true;
+						drawn = true;
 					}
-					if (correspond) {
+					if (drawn) {
 						if (effect != null && effect.CanPaint(bounds)) {
 							effect.Paint(this, new Device.DrawImageCommand(image, bounds, rect), bounds);
 						} else {
@@ -516,7 +516,7 @@ namespace Fenrinix.Core {
 				PointF location = new PointF(bounds.X + bounds.Width - r, bounds.Y + bounds.Height - r);
 				Symbols.Add(new Device.Symbol(symbol, Ctm.Apply(location)));
 			}
-			return correspond;
+			return drawn;
 		}
 
 		/// <summary>
