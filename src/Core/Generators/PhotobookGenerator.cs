@@ -430,7 +430,7 @@ namespace Fenrinix.Core.Generators
                     // ends the loop once no page can take more.
                     if (min < max)
                     {
-                        int infinite_loop = 0;
+                        int misses = 0;
 
                         while (n < Images.Count)
                         {
@@ -443,9 +443,9 @@ namespace Fenrinix.Core.Generators
                             }
                             else
                             {
-                                infinite_loop++;
+                                misses++;
 
-                                if (infinite_loop > 100000)
+                                if (misses > 100000)
                                 {
                                     Log.Error("Deadlock! Shouldn't happen!");
 
