@@ -1530,14 +1530,14 @@ namespace Fenrinix.Gui.Views {
             /// The layout is recalculated once, and only if at least one new column was added.
             /// </summary>
             public void Add(params DataViewColumn[] columns) {
-                bool cls = false;
+                bool added = false;
                 foreach(DataViewColumn c in columns) {
                     if(!data.Contains(c)) {
                         data.Add(c);
-                        cls = true;
+                        added = true;
                     }
                 }
-                if(cls) {
+                if(added) {
                     owner.CalculateLayout(true);
                 }
             }
