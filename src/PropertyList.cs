@@ -48,11 +48,11 @@ namespace Fenrinix
             {
                 if(reader.NodeType == XmlNodeType.Element && reader.Name.Equals("property"))
                 {
-                    string ss = reader.GetAttribute("key");
-                    string vv = reader.GetAttribute("value");
+                    string key = reader.GetAttribute("key");
+                    string text = reader.GetAttribute("value");
                     // Entries that lack key or value are skipped. Keys and values are trimmed, and
                     // a repeated key keeps its last value.
-                    if(ss != null && vv != null) value[ss.Trim()] = vv.Trim();
+                    if(key != null && text != null) value[key.Trim()] = text.Trim();
                 }
             }
 
