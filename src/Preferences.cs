@@ -941,7 +941,7 @@ namespace Fenrinix
 		public void AddToRecents(string recent)
 		{
 		    string[] old = Recents;
-            string sb = recent ?? "";
+            string joined = recent ?? "";
             recents.Clear();
             recents.Add(recent);
             // Only the first three older entries are looked at, so a duplicate among them leaves
@@ -950,11 +950,11 @@ namespace Fenrinix
                 if (!old[i].Equals(recent))
                 {
                     recents.Add(old[i]);
-                    if (sb.Length > 0)
-                        sb += '\r';
-                    sb += old[i];
+                    if (joined.Length > 0)
+                        joined += '\r';
+                    joined += old[i];
                 }
-            this["Global.Recents"] = sb;
+            this["Global.Recents"] = joined;
             if(RecentsChanged != null) RecentsChanged.Invoke(this); 
 		}
 
