@@ -32,12 +32,12 @@ namespace Fenrinix.Core.Utils
 
         public static GraphicsPath Create(RectangleF r, float rx, float ry)
         {
-            // 0.5522847498 is the usual cubic-Bezier factor for a quarter circle. It is applied to
+            // Device.Arc90 is the usual cubic-Bezier factor for a quarter circle. It is applied to
             // the radius clamped to half the side, so rx 10 on a width of 30 gives ax ≈ 5.52.
             rx= Geometry.Clamp(rx, 0, r.Width* 0.5f);
             ry= Geometry.Clamp(ry, 0, r.Height* 0.5f);
-            float ax= (float)(rx* 0.5522847498);
-            float ay= (float)(ry* 0.5522847498);
+            float ax= (float)(rx* Device.Arc90);
+            float ay= (float)(ry* Device.Arc90);
             
             GraphicsPath gp= null;
             
