@@ -261,7 +261,7 @@ namespace Fenrinix.Core.Utils
             this.Original   = location;
             this.Length     = info.Length;
             this.Timestamp  = info.LastWriteTimeUtc.Ticks;
-            this.CheckSum   = Checksum.Crc32.Compute(info, 102800);
+            this.CheckSum   = Checksum.Crc32.Compute(info, Checksum.Crc32.DefaultLimit);
             this.Width      = 0;
             this.Height     = 0;
         }
