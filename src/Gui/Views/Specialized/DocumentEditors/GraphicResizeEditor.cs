@@ -51,7 +51,7 @@ namespace Fenrinix.Gui.Views.Specialized.DocumentEditors {
 
             if (!lastPoint.Equals(location)) {
                 // The item never shrinks below 32x32.
-                SizeF min = new SizeF(32, 32);
+                SizeF min = new SizeF(Graphic.PreferredMinSize, Graphic.PreferredMinSize);
                 PointF[] points = new PointF[] {firstPoint, location};
                 Transform transform = graphic.GetD2U(pageBounds);
                 RectangleF temp = bounds;
