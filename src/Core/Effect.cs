@@ -247,11 +247,11 @@ namespace Fenrinix.Core
             // minWidth of 20, a 15-wide area cannot be painted, while an area exactly 20 wide can.
             if (minWidth != null || minHeight != null)
             {
-                if (minWidth != null && bounds.Width < minWidth.Evaluate((float)bounds.Width, Variables))
+                if (minWidth != null && bounds.Width < minWidth.Evaluate(bounds.Width, Variables))
                 {
                     return false;
                 }
-                if (minHeight != null && bounds.Height < minHeight.Evaluate((float)bounds.Height, Variables))
+                if (minHeight != null && bounds.Height < minHeight.Evaluate(bounds.Height, Variables))
                 {
                     return false;
                 }
@@ -286,8 +286,8 @@ namespace Fenrinix.Core
         {
             if (hMargin != null || vMargin != null)
             {
-                float width = (hMargin != null) ? hMargin.Evaluate((float)bounds.Width, Variables) : 0f;
-                float height = (vMargin != null) ? vMargin.Evaluate((float)bounds.Height, Variables) : 0f;
+                float width = (hMargin != null) ? hMargin.Evaluate(bounds.Width, Variables) : 0f;
+                float height = (vMargin != null) ? vMargin.Evaluate(bounds.Height, Variables) : 0f;
                 // Inflate adds each margin on both sides, so the size grows by twice the margin.
                 // Margins of 4 and 2 turn (0, 0, 100, 50) into (-4, -2, 108, 54).
                 bounds.Inflate(width, height);
@@ -669,10 +669,10 @@ namespace Fenrinix.Core
             /// </summary>
             protected RectangleF EvaluateRect(EffectPaintEventArgs e)
             {
-                float nx = ((x != null) ? x.Evaluate((float)e.Bounds.Width, e.Variables) : 0f);
-                float ny = ((y != null) ? y.Evaluate((float)e.Bounds.Height, e.Variables) : 0f);
-                float nw = ((width != null) ? width.Evaluate((float)e.Bounds.Width, e.Variables) : e.Bounds.Width);
-                float nh = ((height != null) ? height.Evaluate((float)e.Bounds.Height, e.Variables) : e.Bounds.Height);
+                float nx = ((x != null) ? x.Evaluate(e.Bounds.Width, e.Variables) : 0f);
+                float ny = ((y != null) ? y.Evaluate(e.Bounds.Height, e.Variables) : 0f);
+                float nw = ((width != null) ? width.Evaluate(e.Bounds.Width, e.Variables) : e.Bounds.Width);
+                float nh = ((height != null) ? height.Evaluate(e.Bounds.Height, e.Variables) : e.Bounds.Height);
                 return new RectangleF(nx + e.Bounds.X, ny + e.Bounds.Y, nw, nh);
             }
         }
@@ -906,10 +906,10 @@ namespace Fenrinix.Core
             /// </summary>
             protected RectangleF EvaluateRect(EffectPaintEventArgs e)
             {
-                float nx = ((x != null) ? x.Evaluate((float)e.Bounds.Width, e.Variables) : 0f);
-                float ny = ((y != null) ? y.Evaluate((float)e.Bounds.Height, e.Variables) : 0f);
-                float nw = ((width != null) ? width.Evaluate((float)e.Bounds.Width, e.Variables) : e.Bounds.Width);
-                float nh = ((height != null) ? height.Evaluate((float)e.Bounds.Height, e.Variables) : e.Bounds.Height);
+                float nx = ((x != null) ? x.Evaluate(e.Bounds.Width, e.Variables) : 0f);
+                float ny = ((y != null) ? y.Evaluate(e.Bounds.Height, e.Variables) : 0f);
+                float nw = ((width != null) ? width.Evaluate(e.Bounds.Width, e.Variables) : e.Bounds.Width);
+                float nh = ((height != null) ? height.Evaluate(e.Bounds.Height, e.Variables) : e.Bounds.Height);
                 return new RectangleF(nx + e.Bounds.X, ny + e.Bounds.Y, nw, nh);
             }
         }
@@ -1122,8 +1122,8 @@ namespace Fenrinix.Core
                 for (int i = 0; i < points.Count; i++)
                 {
                     NumberEvaluatorPair p = points[i];
-                    float x = (p.A != null) ? p.A.Evaluate((float)e.Bounds.Width, e.Variables) : 0;
-                    float y = (p.B != null) ? p.B.Evaluate((float)e.Bounds.Height, e.Variables) : 0;
+                    float x = (p.A != null) ? p.A.Evaluate(e.Bounds.Width, e.Variables) : 0;
+                    float y = (p.B != null) ? p.B.Evaluate(e.Bounds.Height, e.Variables) : 0;
                     ps[i] = new PointF(x + e.Bounds.X, y + e.Bounds.Y);
                 }
                 return ps;
@@ -1252,12 +1252,12 @@ namespace Fenrinix.Core
                 PointF rad = PointF.Empty;
                 if (rx != null)
                 {
-                    rad.X = rx.Evaluate((float)e.Bounds.Width, e.Variables);
+                    rad.X = rx.Evaluate(e.Bounds.Width, e.Variables);
                     if (ry == null) rad.Y = rad.X;
                 }
                 if (ry != null)
                 {
-                    rad.Y = ry.Evaluate((float)e.Bounds.Height, e.Variables);
+                    rad.Y = ry.Evaluate(e.Bounds.Height, e.Variables);
                     if (rx == null) rad.X = rad.Y;
                 }
                 return rad;
