@@ -26,13 +26,13 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
             // Default start date
             int month;
             int year;
-            int amountConcat;
+            int yearCarry;
             {
                 DateTime now = DateTime.Now;
                 // Months are 0-based here (January is 0), matching the 0-11 range that
                 // ParseMonthAndYear returns.
-                month = (int)(now.Month - 1);
-                year = (int)DateTime.Now.Year;
+                month = now.Month - 1;
+                year = DateTime.Now.Year;
             }
 
             /*** CALENDAR FORMAT ***/
@@ -70,8 +70,8 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
             for (int i = 0; i < 18; i++)
             {
                 StartDateComboBox.Items.Add(String.Format("{0} {1}", Localized.String[(CalendarMonth)month], year));
-                month = Calendar.Concat(month, 1, out amountConcat);
-                year += amountConcat;
+                month = Calendar.Concat(month, 1, out yearCarry);
+                year += yearCarry;
             }
             StartDateComboBox.DropDownStyle = ComboBoxStyle.DropDown;
             StartDateComboBox.Validating += new System.ComponentModel.CancelEventHandler(OnStartDateComboBoxValidating);
