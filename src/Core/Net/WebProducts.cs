@@ -258,7 +258,7 @@ namespace Fenrinix.Core.Net
             {
                 string currency = reader.GetAttribute("currency");
                 DateTime timestamp = DateTime.MinValue;
-                long utv;
+                long ticks;
                 WebProducts retval = null;
 
                 WebVersion ver;
@@ -272,8 +272,8 @@ namespace Fenrinix.Core.Net
 
                 // The timestamp holds UTC ticks, as written by ToXml. If it is missing or invalid,
                 // Date stays DateTime.MinValue.
-                if (long.TryParse(reader.GetAttribute("timestamp"), out utv))
-                    timestamp = new DateTime(utv, DateTimeKind.Utc);
+                if (long.TryParse(reader.GetAttribute("timestamp"), out ticks))
+                    timestamp = new DateTime(ticks, DateTimeKind.Utc);
 
                 retval = new WebProducts(ver, currency, timestamp);
 
