@@ -352,12 +352,12 @@ namespace Fenrinix.Gui.Dialogs
                     if (item != null)
                     {
                         Length.Units units = Preferences.Current.MeasurementUnits;
-                        string units2 = Localized.String[string.Format("{0}.Unit", Length.GetAbbreviation(units))];
+                        string unitName = Localized.String[string.Format("{0}.Unit", Length.GetAbbreviation(units))];
                         int places = Length.GetSignificantFraction(units);
 
                         // Both paper sides are converted to the user's measurement units with that
                         // unit's number of decimal places, giving "width x height unit".
-                        return string.Format("{0} x {1} {2}", Preferences.UI.ConvertLength((float)item.Paper.Width, units, places), Preferences.UI.ConvertLength((float)item.Paper.Height, units, places), units2);
+                        return string.Format("{0} x {1} {2}", Preferences.UI.ConvertLength((float)item.Paper.Width, units, places), Preferences.UI.ConvertLength((float)item.Paper.Height, units, places), unitName);
                     }
                     else
                     {
