@@ -363,7 +363,7 @@ namespace Fenrinix
                 graphics.DrawRectangle(pen, rect.X, rect.Y, rect.Width, rect.Height);
             }
         }
-        public override void DrawString(string str, GraphicFont font, Brush brush, RectangleF rect, StringFormat format, string stext)
+        public override void DrawString(string str, GraphicFont font, Brush brush, RectangleF rect, StringFormat format, string substituteText)
         {
             graphics.DrawString(str, font.Data, brush, rect, format);
         }

@@ -378,7 +378,7 @@ namespace Fenrinix.Core {
 		public abstract void DrawLine(Pen pen, PointF from, PointF to, float blur);
 		public abstract void DrawPath(Pen pen, GraphicsPath path, float blur);
 		public abstract void DrawRectangle(Pen pen, RectangleF rect, float blur);
-		public abstract void DrawString(String str, GraphicFont font, Brush brush, RectangleF rect, StringFormat format, string stext);
+		public abstract void DrawString(String str, GraphicFont font, Brush brush, RectangleF rect, StringFormat format, string substituteText);
 		public void DrawRectangle(Pen pen, RectangleF rect) { DrawRectangle(pen, rect, 0.0f); }
 		public void DrawString(String str, GraphicFont font, Brush brush, RectangleF rect, StringFormat format) { DrawString(str, font, brush, rect, format, null); }
 
