@@ -107,7 +107,7 @@ namespace Fenrinix
 				return (float) Math.Round(Length.Convert(value * fract, Length.Units.Points, unit)) / fract;
 			}
 
-			public static Length ConvertLength2(float value, Length.Units unit)
+			public static Length ConvertToLength(float value, Length.Units unit)
 			{ return new Length(ConvertLength(value, unit, Length.GetSignificantFraction(unit)), unit); }
 
 			/// <summary>

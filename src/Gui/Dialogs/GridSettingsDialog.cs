@@ -46,7 +46,7 @@ namespace Fenrinix.Gui.Dialogs
             this.gridSizeTextBox = new TextBox();
             this.gridSizeTextBox.Location = new Point(172, 12);
             // The size is stored in points but shown in the user's measurement units.
-            this.gridSizeTextBox.Text = Preferences.UI.ConvertLength2(preferences.GridSize, preferences.MeasurementUnits).ToString(false);
+            this.gridSizeTextBox.Text = Preferences.UI.ConvertToLength(preferences.GridSize, preferences.MeasurementUnits).ToString(false);
             this.gridSizeTextBox.Size = new Size(75, 20);
             this.gridSizeTextBox.TabIndex = 4;
 
