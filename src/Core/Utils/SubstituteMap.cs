@@ -29,8 +29,7 @@ namespace Fenrinix.Core.Utils
             // An empty smap element yields an empty map.
             if (!reader.IsEmptyElement)
             {
-               bool isInsideTag;
-               while (isInsideTag = reader.Read())
+               while (reader.Read())
                {
                   if (reader.NodeType == XmlNodeType.EndElement &&
                       reader.Name.Equals("smap"))
@@ -51,7 +50,7 @@ namespace Fenrinix.Core.Utils
                      // Value:
                      if (!reader.IsEmptyElement)
                      {
-                        while (isInsideTag = reader.Read())
+                        while (reader.Read())
                         {
                            if (reader.NodeType == XmlNodeType.EndElement &&
                                reader.Name.Equals("value"))
