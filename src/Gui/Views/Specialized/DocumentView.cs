@@ -3340,9 +3340,8 @@ namespace Fenrinix.Gui.Views.Specialized
                         // it.
                         if ((Control.ModifierKeys & Keys.Control) == Keys.Control)
                         {
-                            Page dragPage = this.GetPage(point);
-                            page = dragPage;
-                            if (dragPage != null && Page.TestTransformable(page))
+                            page = this.GetPage(point);
+                            if (page != null && Page.TestTransformable(page))
                             {
                                 // A photo too small for the paper asks for confirmation; declining
                                 // cancels the whole drop.
@@ -3367,9 +3366,8 @@ namespace Fenrinix.Gui.Views.Specialized
                         // created.
                         if ((Control.ModifierKeys & Keys.Shift) == 0)
                         {
-                            Graphic dragGraphic = this.GetGraphic(point);
-                            graphic = dragGraphic;
-                            if (dragGraphic != null && ImageField.TestEditable(graphic as ImageField))
+                            graphic = this.GetGraphic(point);
+                            if (graphic != null && ImageField.TestEditable(graphic as ImageField))
                             {
                                 ((ImageField)graphic).Location = data.Location;
                                 return;
@@ -3387,9 +3385,8 @@ namespace Fenrinix.Gui.Views.Specialized
                         }
                         else
                         {
-                            Page dragPage2 = this.GetPage(point);
-                            page = dragPage2;
-                            if (dragPage2 != null && Page.TestTransformable(page))
+                            page = this.GetPage(point);
+                            if (page != null && Page.TestTransformable(page))
                             {
                                 RectangleF rect = Geometry.AlignAndFitRectangle(page.Bounds, ContentAlignment.MiddleCenter, data.Size);
                                 ImageField field = new ImageField();
@@ -3433,9 +3430,8 @@ namespace Fenrinix.Gui.Views.Specialized
 							}
 						}
 						
-						Page dragPage = this.GetPage(point);
-						page = dragPage;
-	                	if (dragPage != null && Page.TestTransformable(page))
+						page = this.GetPage(point);
+	                	if (page != null && Page.TestTransformable(page))
 	                	{
 	                		RectangleF rect = Geometry.AlignRectangle(page.Bounds, ContentAlignment.MiddleCenter, data.Size);
 				            OrnamentField field = new OrnamentField();
@@ -3447,8 +3443,7 @@ namespace Fenrinix.Gui.Views.Specialized
 					    } 
 					    else
 					    {
-		            		Graphic dragGraphic = this.GetGraphic(point);
-                			graphic = dragGraphic;
+		            		graphic = this.GetGraphic(point);
 
 		            		if (graphic != null && CalendarField.TestEditable(graphic as CalendarField))
 		            		{
