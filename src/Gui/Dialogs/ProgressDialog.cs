@@ -38,9 +38,9 @@ namespace Fenrinix.Gui.Dialogs
         /// <returns>Definiteal progress dialog.</returns>
         public static ProgressDialog Create(ProgressHandler handler)
         {
-            // Without an abort button nothing ever sets DialogResult to Abort. A handler run under
-            // this dialog, or under CreateIndefinite, must not call WaitUntilDone, or it would
-            // never return.
+            // Without an abort button the user can never set DialogResult to Abort. A handler run
+            // under this dialog, or under CreateIndefinite, must not call WaitUntilDone, or it
+            // would never return.
             return new ProgressDialog(handler, false);
         }
 
@@ -183,7 +183,8 @@ namespace Fenrinix.Gui.Dialogs
         /// </value>
         public bool IsCancelled
         {
-            // OnAbortButtonClicked, or a handler that fails, sets Abort; completion of the worker sets OK, or Cancel if the handler threw.
+            // OnAbortButtonClicked, or a handler that fails, sets Abort; completion of the worker
+            // otherwise sets OK, or Cancel if the handler threw.
             get { return (DialogResult == DialogResult.Abort); }
         }
 
@@ -322,7 +323,8 @@ namespace Fenrinix.Gui.Dialogs
         /// user or the completation of the handler.
         /// </summary>
         /// <returns>
-        /// DialogResult.Abort, if the user cancelled the progress, DialogResult.Cancel if the handler threw, otherwise DialogResult.OK
+        /// DialogResult.Abort, if the user cancelled the progress or the handler set it,
+        /// DialogResult.Cancel if the handler threw, otherwise DialogResult.OK
         /// </returns>
         public DialogResult Run()
         {
@@ -335,7 +337,8 @@ namespace Fenrinix.Gui.Dialogs
         /// </summary>
         /// <param name="contextInfo">The context information provided to the <see cref="ProgressHandler"/>.</param>
         /// <returns>
-        /// DialogResult.Abort, if the user cancelled the progress, DialogResult.Cancel if the handler threw, otherwise DialogResult.OK
+        /// DialogResult.Abort, if the user cancelled the progress or the handler set it,
+        /// DialogResult.Cancel if the handler threw, otherwise DialogResult.OK
         /// </returns>
         public DialogResult Run(object contextInfo)
         {
