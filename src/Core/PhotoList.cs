@@ -179,9 +179,9 @@ namespace Fenrinix.Core {
         }
 
         /// <summary>
-        /// Maps a full path to the key used in files and data. Refresh and Reformat pass the same
-        /// path as both arguments. It must give the same result for the same path, or refreshed
-        /// photos are not matched to their existing entries.
+        /// Maps a full path to the key used in files and data. The first scan, Refresh and
+        /// Reformat pass the same path as both arguments. It must give the same result for the
+        /// same path, or refreshed photos are not matched to their existing entries.
         /// </summary>
         public PhotoListFormatEventHandler Format;
         public PhotoListFallbackEventHandler Fallback;
@@ -472,6 +472,12 @@ namespace Fenrinix.Core {
             // anyway.
             if(this.files != null) {
                 bool changed = false;
+                // Existing Photo objects are carried over by key so that loaded data survives.
+                // Whatever remains in oldData after every location was deleted from disk.
+                Dictionary<string, Photo> oldData = this.data;
+                int oldCount = this.files.Count;
+                this.data = new Dictionary<string, Photo>();
+                this.files.Clear();
                 foreach(string _location in this.locations) {
                     DirectoryInfo di = null;
                     try {
@@ -483,17 +489,7 @@ namespace Fenrinix.Core {
 
                         List<FileInfo> fileInfoList = new List<FileInfo>();
 
-                        // Existing Photo objects are carried over by key so that loaded data
-                        // survives. Whatever remains in oldData afterwards was deleted from disk.
-                        Dictionary<string, Photo> oldData = this.data;
-                        GetFiles(di, this.extensions, fileInfoList);
-                        this.data = new Dictionary<string, Photo>();
-                        // A different file count is enough to report a change. Otherwise
-                        // individual additions, removals or Invalidate results decide.
-                        if(this.files.Count != fileInfoList.Count) {
-                            changed = true;
-                        }
-                        this.files.Clear();
+                        GetFiles(di, this.recursive, this.extensions, fileInfoList);
                         foreach(FileInfo fi in fileInfoList) {
                             string location = this.OnFormat(fi.FullName, fi.FullName);
                             this.files.Add(location);
@@ -511,14 +507,19 @@ namespace Fenrinix.Core {
                                 changed = true;
                             }
                         }
-                        if(oldData.Count > 0) {
-                            changed = true;
-                        }
                     } else {
                         this.files = null;
                         changed = true;
                     }
                 } // foreach
+                // A different file count is enough to report a change. Otherwise individual
+                // additions, removals or Invalidate results decide.
+                if(this.files != null && this.files.Count != oldCount) {
+                    changed = true;
+                }
+                if(oldData.Count > 0) {
+                    changed = true;
+                }
                 if(changed) {
                     // Null means the whole list may have changed, as opposed to the single file
                     // passed by Refresh(string).
@@ -602,7 +603,7 @@ namespace Fenrinix.Core {
                         }
                         for(int i = 0; i < fileInfoList.Count; i++) {
                             FileInfo fi = fileInfoList[i];
-                            string location = fi.FullName;
+                            string location = this.OnFormat(fi.FullName, fi.FullName);
                             this.files.Add(location);
                             this.data[location] = new Photo(fi);
                         }

@@ -94,6 +94,34 @@ namespace Fenrinix.Tests
         }
 
         [Fact]
+        public void PhotoListRefreshKeepsThePhotosOfEveryLocationAndSubfolder()
+        {
+            string first = NewFolder(), second = NewFolder();
+            Directory.CreateDirectory(Path.Combine(second, "Trips"));
+            SavePhoto(Path.Combine(first, "a.jpg"), 40, Color.Red);
+            SavePhoto(Path.Combine(second, "b.jpg"), 40, Color.Red);
+            SavePhoto(Path.Combine(second, "Trips", "c.jpg"), 40, Color.Red);
+            string[] names = { "a.jpg", "b.jpg", "c.jpg" };
+
+            // Keyed by file name, as a document's photo cache keys its list.
+            using (PhotoList list = new PhotoList(new[] { first, second }, true, false))
+            {
+                list.Format = (inLocation, outLocation) => Path.GetFileName(outLocation);
+                Assert.Equal(names, list.Files.OrderBy(file => file));
+                Photo photo = list["a.jpg"];
+                bool changed = false;
+                list.Changed += (sender, files) => changed = true;
+
+                list.Refresh();
+                Assert.Equal(names, list.Files.OrderBy(file => file));
+                Assert.Same(photo, list["a.jpg"]);
+                Assert.False(changed);
+            }
+            Directory.Delete(first, true);
+            Directory.Delete(second, true);
+        }
+
+        [Fact]
         public void FolderTreeListsDrivesAndSubfolders()
         {
             string root = NewFolder();
