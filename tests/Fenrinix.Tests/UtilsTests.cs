@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using Fenrinix.Core;
 using Fenrinix.Core.Evaluators;
 using Fenrinix.Core.Utils;
@@ -147,6 +148,26 @@ namespace Fenrinix.Tests
             Assert.Same(christmas, calendar.Find(2024, 11, 24));
             Assert.Same(firstMonday, calendar.Find(2024, 0, 0));    // Monday 1 January 2024
             Assert.Same(everyDay, calendar.Find(2024, 0, 7));       // a Monday in the second week
+        }
+
+        [Fact]
+        public void CalendarIsWrittenBackWithItsTemplatesRepeatedParts()
+        {
+            Func<string, Calendar> read = xml =>
+            {
+                XmlReader reader = XmlReader.Create(new StringReader(xml));
+                reader.MoveToContent();
+                return Calendar.Parse(reader);
+            };
+            Calendar calendar = read("<calendar year=\"2027\" month=\"0\"><template id=\"year\"><repeater count=\"12\"><templateRef id=\"month\"/></repeater></template></calendar>");
+            // As a calendar document is saved.
+            StringBuilder saved = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(saved))
+                calendar.ToXml(writer);
+
+            Repeater repeater = Assert.IsType<Repeater>(Assert.Single(read(saved.ToString()).Template.Data));
+            Assert.Equal(12, repeater.Count);
+            Assert.Equal("month", Assert.IsType<TemplateRef>(Assert.Single(repeater.Data)).ID);
         }
 
         [Theory]

@@ -129,6 +129,8 @@ namespace Fenrinix.Core.Utils
                     ((Page)part).ToXml(writer);
                 else if (part as Switch != null)
                     ((Switch)part).ToXml(writer);
+                else if (part as TemplateRef != null)
+                    ((TemplateRef)part).ToXml(writer);
             }
             writer.WriteEndElement();
         }
