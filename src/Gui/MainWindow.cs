@@ -310,6 +310,7 @@ namespace Fenrinix.Gui
 				this.Text = this.titleBase;
 				this.Icon = Preferences.Icon;
 	
+				this.ClientSize = new System.Drawing.Size(872, 654);
 				int dimension;
 				// Missing or malformed stored values are ignored, and the sizes set above remain.
 				if (int.TryParse (Preferences.Current[Keys.Width], out dimension)) this.Width = dimension;
@@ -319,7 +320,6 @@ namespace Fenrinix.Gui
 				if (bool.TryParse (Preferences.Current[Keys.Maximized], out maximized)) this.WindowState = maximized ? FormWindowState.Maximized : FormWindowState.Normal;
 
 				this.ResumeLayout (false);
-				this.ClientSize = new System.Drawing.Size(872, 654);
 
 			
 				this.selectedController = (Controllers.Count > 0) ? Controllers[0] : null;

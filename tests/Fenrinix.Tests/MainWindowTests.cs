@@ -152,6 +152,20 @@ namespace Fenrinix.Tests
         [Fact]
         public void StartsOnTheDocumentControllerShowingActionsAndPhotosWithoutDocument()
         {
+            // The size the window saved when the last session closed.
+            string width = Preferences.Current["MainWindow.Width"], height = Preferences.Current["MainWindow.Height"];
+            Preferences.Current["MainWindow.Width"] = "1208";
+            Preferences.Current["MainWindow.Height"] = "827";
+            try
+            {
+                using (MainWindow window = NewMainWindow())
+                    Assert.Equal(new Size(1208, 827), window.Size);
+            }
+            finally
+            {
+                Preferences.Current["MainWindow.Width"] = width;
+                Preferences.Current["MainWindow.Height"] = height;
+            }
             using (MainWindow window = NewMainWindow())
             {
                 Assert.Equal(5, window.Controllers.Count);
