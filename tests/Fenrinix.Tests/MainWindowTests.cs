@@ -236,6 +236,38 @@ namespace Fenrinix.Tests
         }
 
         [Fact]
+        public void CancelledPostcardFormatLeavesTheKeptFormatShown()
+        {
+            using (MainWindow window = NewMainWindow())
+            {
+                DocumentController controller = (DocumentController)window.SelectedController;
+                Click(controller.ActionsWidget, "NewPostcard");
+                Document document = controller.Document;
+                // A card with a text on it, so a new format is asked about first.
+                document.Pages[0].Graphics.Add(new TextField { Bounds = new RectangleF(10, 10, 100, 40), Text = "Hello" });
+                PostcardDetailsView details = Assert.IsType<PostcardDetailsView>(controller.DocumentActionsWidget.Controls["Details"]);
+                int kept = details.PaperFormatComboBox.SelectedIndex;
+
+                // The user picks another format, then cancels the question.
+                EventHandler idle = null;
+                idle = delegate
+                {
+                    Form question = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Visible && form.Text == Localized.String["ConfirmPageFormatDialog.Title"]);
+                    if (question != null)
+                    {
+                        Application.Idle -= idle;
+                        question.DialogResult = DialogResult.Cancel;
+                    }
+                };
+                Application.Idle += idle;
+                details.PaperFormatComboBox.SelectedIndex = kept + 1;
+                Assert.Equal(PostcardGenerator.Blank.Paper, document.Paper);
+                Assert.Equal(kept, details.PaperFormatComboBox.SelectedIndex);
+                controller.Document = null;
+            }
+        }
+
+        [Fact]
         public void PostcardAndPosterFromActionsHaveTheirStyleAndPaper()
         {
             PosterSize size = PosterGenerator.Blank.Size;

@@ -34,9 +34,9 @@ namespace Fenrinix.Gui.Controllers.Widgets.Details
 
 		public override void OnDocumentChanged (Document document, DocumentEventArgs e)
 		{
-			// Acts only when the event reports page changes. Setting SelectedIndex raises
+			// Acts only when the event reports paper or page changes. Setting SelectedIndex raises
 			// SelectedValueChanged, but the paper then already matches, so no reformat follows.
-			if (document != null && e.PagesDidChange)
+			if (document != null && (e.PaperDidChange || e.PagesDidChange))
 			{
                 switch (document.Paper.Code)
                 {
